@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to its base type.
+/// </summary>
+public class FacebookNativeAd : AbstractNativeAd
+{
+}

@@ -1,0 +1,39 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+using Five;
+
+namespace Water.Flows.Views
+{
+    public class BaseFlowView : MonoBehaviour
+    {
+        public virtual void Initialize()
+        {
+        }
+
+        public virtual void OnCompleted()
+        {
+        }
+
+        public virtual void Home()
+        {
+            SceneSingleton<GameController>.Instance.Home();
+        }
+
+        public virtual void Retry()
+        {
+            SceneSingleton<GameController>.Instance.Retry();
+        }
+
+        /// <summary>
+        /// The gacha opens only from the rewarded ad callback.
+        /// </summary>
+        public virtual void Gacha()
+        {
+            Singleton<AppController>.Instance.ShowRewardedAd(delegate
+            {
+                Singleton<AppController>.Instance.NewGacha();
+            }, "result");
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Water.Items {
+	/// <summary>
+	/// Level item with no data beyond its transform.
+	/// </summary>
+	public class BallStatic3 : Item {
+	}
+}

@@ -1,0 +1,5 @@
+namespace Water.Items {
+	public class HotBallStatic1 : HotItem {
+		
+	}
+}

@@ -1,0 +1,8 @@
+namespace Water.Items {
+	/// <summary>
+	/// Hot item with no extra data.
+	/// </summary>
+	public class HotLoveStatic1 : HotItem {
+		
+	}
+}

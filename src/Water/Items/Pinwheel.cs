@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Water.Items {
+	/// <summary>
+	/// Level item with no data beyond its transform.
+	/// </summary>
+	public class Pinwheel : Item {
+		
+	}
+}

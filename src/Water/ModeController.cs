@@ -1,0 +1,50 @@
+using Five;
+using UnityEngine;
+
+namespace Water {
+	public class Hint : MonoBehaviour {
+		public LineRenderer lineRenderer;
+		public BoxCollider2D boxCollider;
+
+		/// <summary>
+		/// Draws the hint path and fits a click box around it.
+		/// </summary>
+		public void SetData (Vector2[] points) {
+			// The bounds start at the origin, so the box always includes (0, 0) as well as the
+			// points.
+			var bounds = new Bounds();
+			var vectors = new Vector3[points.Length];
+			for (var i = 0; i < vectors.Length; i++) {
+				vectors[i] = points[i].ToVector3();
+				bounds.Encapsulate(vectors[i]);
+			}
+
+			lineRenderer.positionCount = vectors.Length;
+			lineRenderer.SetPositions(vectors);
+
+			boxCollider.offset = bounds.center;
+			// Adds 0.1 padding and keeps each side at least 0.1, so a straight line still gets a
+			// box that can be clicked.
+			boxCollider.size = new Vector2(Mathf.Max(0.1f, bounds.size.x + 0.1f), Mathf.Max(0.1f, bounds.size.y + 0.1f));
+		}
+	}
+
+	public class IAPItem : MonoBehaviour {
+		public string id;
+		public TMPro.TextMeshProUGUI priceText;
+		public TMPro.TextMeshProUGUI valueText;
+
+		void Start () {
+			priceText.text = Five.IAPManager.Instance.GetProductCompletePrice(id);
+
+			if (valueText != null) {
+				// Config key is the product id without the "<app identifier>." prefix.
+				valueText.text = Five.RemoteVars.Get<int>("iap", id.Replace(Application.identifier + ".", string.Empty)).ToString();
+			}
+		}
+
+		public void OnClick () {
+			Five.IAPManager.Instance.Purchase(id);
+		}
+	}
+}
