@@ -122,7 +122,7 @@ namespace Host
             }
 
             Runner.SetMouse(button.transform.position, false);
-            button.OnPointerClick(new PointerEventData(EventSystem.current));
+            button.OnPointerClick(new PointerEventData(null));
             Runner.Step();
             return string.Empty;
         }

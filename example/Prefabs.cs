@@ -36,10 +36,10 @@ namespace Host
             Item<DisabledZone1>("DisabledZone1", (go, zone) => { zone.spriteRenderer = go.AddComponent<SpriteRenderer>(); zone.boxCollider = go.AddComponent<BoxCollider2D>(); zone.boxCollider.isTrigger = true; });
             Item<HotBoardStatic>("HotBoardStatic", (go, hot) => { hot.audioSource = go.AddComponent<AudioSource>(); hot.spriteRenderer = go.AddComponent<SpriteRenderer>(); hot.boxCollider = go.AddComponent<BoxCollider2D>(); });
             Item<Ball1>("Ball1", (go, ball) => { Circle(go.transform, "shape", 0f, 0f, 0.4f); Body(go, 0.5f); });
-            Item<Ball2>("Ball2", (go, ball) => { Circle(go.transform, "shape", 0f, 0f, 0.3f); Body(go, 0.3f); go.AddComponent<RemoveOnTouch>(); });
+            Item<Ball2>("Ball2", (go, ball) => { go.AddComponent<CircleCollider2D>().radius = 0.3f; Body(go, 0.3f); go.AddComponent<RemoveOnTouch>(); });
             Item<BallStatic1>("BallStatic1", (go, ball) => Circle(go.transform, "shape", 0f, 0f, 0.4f));
             Item<BallStatic2>("BallStatic2", (go, ball) => Circle(go.transform, "shape", 0f, 0f, 0.6f));
-            Item<BallStatic3>("BallStatic3", (go, ball) => { Circle(go.transform, "shape", 0f, 0f, 0.3f); go.AddComponent<RemoveOnTouch>(); });
+            Item<BallStatic3>("BallStatic3", (go, ball) => { go.AddComponent<CircleCollider2D>().radius = 0.3f; go.AddComponent<RemoveOnTouch>(); });
             Item<Triangle1>("Triangle1", (go, triangle) => { Box(go.transform, "shape", 0f, 0f, 0.6f, 0.6f, 45f); Body(go, 0.5f); });
             Item<TriangleStatic1>("TriangleStatic1", (go, triangle) => Box(go.transform, "shape", 0f, 0f, 0.7f, 0.7f, 45f));
             Item<TriangleStatic2>("TriangleStatic2", (go, triangle) => Box(go.transform, "shape", 0f, 0f, 1f, 1f, 45f));
@@ -47,9 +47,9 @@ namespace Host
             Item<ShapeStatic2>("ShapeStatic2", (go, shape) => Box(go.transform, "shape", 0f, 0f, 2f, 0.3f));
             Item<ShapeStatic3>("ShapeStatic3", (go, shape) => Box(go.transform, "shape", 0f, 0f, 0.3f, 2f));
             Item<ShapeStatic4>("ShapeStatic4", (go, shape) => Box(go.transform, "shape", 0f, 0f, 1.5f, 1.5f, 30f));
-            Item<HotBallStatic1>("HotBallStatic1", (go, hot) => { hot.audioSource = go.AddComponent<AudioSource>(); Circle(go.transform, "shape", 0f, 0f, 0.5f); });
-            Item<HotLoveStatic1>("HotLoveStatic1", (go, hot) => { hot.audioSource = go.AddComponent<AudioSource>(); Circle(go.transform, "shape", 0f, 0f, 0.5f); });
-            Item<HotTriangleStatic1>("HotTriangleStatic1", (go, hot) => { hot.audioSource = go.AddComponent<AudioSource>(); Box(go.transform, "shape", 0f, 0f, 0.7f, 0.7f, 45f); });
+            Item<HotBallStatic1>("HotBallStatic1", (go, hot) => { hot.audioSource = go.AddComponent<AudioSource>(); go.AddComponent<CircleCollider2D>().radius = 0.5f; });
+            Item<HotLoveStatic1>("HotLoveStatic1", (go, hot) => { hot.audioSource = go.AddComponent<AudioSource>(); go.AddComponent<CircleCollider2D>().radius = 0.5f; });
+            Item<HotTriangleStatic1>("HotTriangleStatic1", (go, hot) => { hot.audioSource = go.AddComponent<AudioSource>(); go.AddComponent<BoxCollider2D>().size = new Vector2(0.7f, 0.7f); });
             Item<LidStatic>("LidStatic", (go, lid) => Box(go.transform, "shape", 0f, 0f, 1.4f, 0.15f));
             Item<LightBulb>("LightBulb", (go, bulb) => { bulb.faceSad = Obj("faceSad", go.transform); bulb.faceExcited = Obj("faceExcited", go.transform); bulb.faceHappy = Obj("faceHappy", go.transform); bulb.particle = Obj("particle", go.transform); bulb.particle.SetActive(false); });
             Item<Pinwheel>("Pinwheel", (go, pinwheel) => { });

@@ -80,7 +80,7 @@ namespace Host
             hints.valueText = Text("hintsText", hints.transform);
             Image("hintIcon", hints.transform);
 
-            var main = Obj("MainController").AddComponent<MainController>();
+            var main = Obj("MainController").AddComponent<Water.MainController>();
             main.backgroundCanvas = Canvas("BackgroundCanvas");
             main.canvas = Canvas("Canvas");
             var ui = main.canvas.transform;

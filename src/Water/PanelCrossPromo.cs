@@ -1,7 +1,7 @@
 using UnityEngine;
 using Five;
 using Albeza;
-using Albeza.UI.CrossPromo;
+using static Albeza.UI.CrossPromo;
 
 namespace Water
 {

@@ -103,6 +103,13 @@ namespace Water.Flows
                 }
             }
 
+            if (powerRatio >= 1f)
+            {
+                Singleton<AppController>.Instance.CompleteLevel("turn_on", SceneSingleton<GameController>.Instance.CurrentLevel, 1, SceneSingleton<LevelController>.Instance.SimulationTime);
+                Singleton<AppController>.Instance.ChooseLevel("turn_on", SceneSingleton<GameController>.Instance.CurrentLevel + 1);
+                return State.Completed;
+            }
+
             return State.Progress;
         }
 

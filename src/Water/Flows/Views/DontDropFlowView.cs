@@ -8,6 +8,7 @@ using TMPro;
 using DG.Tweening;
 using Five;
 using Albeza;
+using Water.Items;
 
 namespace Water.Flows.Views
 {

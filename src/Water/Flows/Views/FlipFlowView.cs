@@ -3,6 +3,8 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using TMPro;
 using Five;
+using Albeza;
+using Water.Items;
 
 namespace Water.Flows.Views
 {
