@@ -33,7 +33,7 @@ namespace Host
             Item<Glass>("Glass", (go, glass) => Glass(go, glass));
             Item<Board>("Board", (go, board) => { board.spriteRenderer = go.AddComponent<SpriteRenderer>(); board.boxCollider = go.AddComponent<BoxCollider2D>(); Body(go, 1f); });
             Item<BoardStatic>("BoardStatic", (go, board) => { board.spriteRenderer = go.AddComponent<SpriteRenderer>(); board.boxCollider = go.AddComponent<BoxCollider2D>(); });
-            Item<DisabledZone1>("DisabledZone1", (go, zone) => { zone.spriteRenderer = go.AddComponent<SpriteRenderer>(); zone.boxCollider = go.AddComponent<BoxCollider2D>(); zone.boxCollider.isTrigger = true; });
+            Item<DisabledZone1>("DisabledZone1", (go, zone) => { zone.spriteRenderer = go.AddComponent<SpriteRenderer>(); zone.boxCollider = go.AddComponent<BoxCollider2D>(); });
             Item<HotBoardStatic>("HotBoardStatic", (go, hot) => { hot.audioSource = go.AddComponent<AudioSource>(); hot.spriteRenderer = go.AddComponent<SpriteRenderer>(); hot.boxCollider = go.AddComponent<BoxCollider2D>(); });
             Item<Ball1>("Ball1", (go, ball) => { Circle(go.transform, "shape", 0f, 0f, 0.4f); Body(go, 0.5f); });
             Item<Ball2>("Ball2", (go, ball) => { go.AddComponent<CircleCollider2D>().radius = 0.3f; Body(go, 0.3f); go.AddComponent<RemoveOnTouch>(); });
@@ -54,7 +54,7 @@ namespace Host
             Item<LightBulb>("LightBulb", (go, bulb) => { bulb.faceSad = Obj("faceSad", go.transform); bulb.faceExcited = Obj("faceExcited", go.transform); bulb.faceHappy = Obj("faceHappy", go.transform); bulb.particle = Obj("particle", go.transform); bulb.particle.SetActive(false); });
             Item<Pinwheel>("Pinwheel", (go, pinwheel) => { });
             Item<PinwheelPower1>("PinwheelPower1", (go, pinwheel) => Pinwheel(go, pinwheel));
-            Item<Turbine1>("Turbine1", (go, turbine) => { turbine.arrow = Obj("arrow", go.transform).transform; Box(go.transform, "blade", 0f, 0f, 2f, 0.2f); });
+            Item<Turbine1>("Turbine1", (go, turbine) => { turbine.data = new Turbine1.Data(-80f); turbine.arrow = Obj("arrow", go.transform).transform; Box(go.transform, "blade", 0f, 0f, 2f, 0.2f); });
             Item<Label>("Label", (go, label) => label.text = Obj("text", go.transform).AddComponent<TextMeshPro>());
         }
 

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public delegate void AndroidJavaRunnable();
 
-    /// <summary>A Java object that is never there: calls are logged, object results are new stand-ins, values are default.</summary>
+    /// <summary>A Java object that is never there: calls are logged, object results are new stand-ins, values are default (the display metrics are the screen's).</summary>
     public class AndroidJavaObject
     {
         readonly string className;
@@ -50,6 +50,10 @@ namespace UnityEngine
 
         static T Result<T>(string member)
         {
+            if (typeof(T) == typeof(int) && (member == "widthPixels" || member == "heightPixels"))
+            {
+                return (T)(object)(member == "widthPixels" ? Screen.width : Screen.height);
+            }
             return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(member) : default;
         }
 

@@ -188,18 +188,25 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Starts every behaviour waiting for it, including those made by another's Start, before any step runs.</summary>
         static void RunStarts()
         {
+            bool again = false;
             foreach (Behaviour b in behaviours.ToArray())
             {
                 if (b.enableSent && !b.started && !b.destroyed)
                 {
+                    again = true;
                     b.started = true;
                     if (Call(b, b.messages.Start, null) is IEnumerator routine)
                     {
                         StartCoroutine((MonoBehaviour)b, routine);
                     }
                 }
+            }
+            if (again)
+            {
+                RunStarts();
             }
         }
 
