@@ -53,6 +53,7 @@ namespace Water.Tests
                     again.Invoke(null, null);
                 }
             }
+            UnityEngine.Random.InitState(7);
             Game.Start(Data, forceGdpr);
             Run("wait 1");
         }

@@ -115,6 +115,12 @@ namespace UnityEngine
     {
         static System.Random generator = new System.Random();
 
+        /// <summary>Seeds the sequence, as Unity's does; the tests use it so that a run repeats.</summary>
+        public static void InitState(int seed)
+        {
+            generator = new System.Random(seed);
+        }
+
         /// <summary>Float range, max inclusive as in Unity.</summary>
         public static float Range(float min, float max)
         {
