@@ -125,7 +125,7 @@ namespace Water.Tests
 
         [Theory]
         [InlineData("MainFlowView.NextLevel", "Main Game", "levelText: Level 2")]
-        [InlineData("MainFlowView.ChooseLevels", "Main Levels", "starText: 3/33")]
+        [InlineData("MainFlowView.ChooseLevels", "Main Levels", "starText: 3/93")]
         [InlineData("MainFlowView.Home", "Main", "levelText: LEVEL 2")]
         [InlineData("MainFlowView.Gacha", "Main Game Gacha", "resultLevelText: Level 1")]
         public void ThreeStarsOfferThePrizeWheelAndTheResultLeadsOn(string button, string scenes, string text)
@@ -187,8 +187,8 @@ namespace Water.Tests
             Win(1);
             Run("click MainFlowView.ChooseLevels", "wait 2");
             var chapters = Object.FindObjectsOfType<LevelsCategoryItem>();
-            Assert.Equal(new[] { "3/30", "0/30" }, chapters.Select(chapter => chapter.starText.text));
-            Assert.Equal(new[] { false, true }, chapters.Select(chapter => chapter.panelLocked.gameObject.activeSelf));
+            Assert.Equal(new[] { "3/30", "0/30", "0/30", "0/30" }, chapters.Select(chapter => chapter.starText.text));
+            Assert.Equal(new[] { false, true, true, true }, chapters.Select(chapter => chapter.panelLocked.gameObject.activeSelf));
             Run("click LevelsCategoryItem.OnClick 2");
             Assert.Equal("Locked: Collect 24 stars to unlock more levels. [Ok]", MNPopup.OnScreen);
 
