@@ -70,7 +70,7 @@ namespace Host
 
         static Rigidbody2D Body(GameObject go, float mass)
         {
-            var rb = go.GetComponent<Rigidbody2D>() ?? go.AddComponent<Rigidbody2D>();
+            var rb = go.AddComponent<Rigidbody2D>();
             rb.mass = mass;
             return rb;
         }
@@ -112,7 +112,7 @@ namespace Host
             return go;
         }
 
-        public static void Pipe(GameObject go, Pipe pipe)
+        static void Pipe(GameObject go, Pipe pipe)
         {
             go.AddComponent<AudioSource>();
             pipe.pipeHorizontal = Obj("pipeHorizontal", go.transform);
@@ -123,7 +123,7 @@ namespace Host
         /// A glass: thin walls and a bottom on one body, trigger circles inside that water fills,
         /// a face and the stopper that reports it falling out.
         /// </summary>
-        public static void Glass(GameObject go, Glass glass)
+        static void Glass(GameObject go, Glass glass)
         {
             glass.rb = Body(go, 1f);
             go.AddComponent<Rigidbody2DStopper>();

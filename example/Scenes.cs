@@ -73,12 +73,8 @@ namespace Host
             waterCamera.waterRenderer.gameObject.AddComponent<MeshRenderer>();
 
             var top = Canvas("TopCanvas");
-            var coins = Ui("PanelCoins", top.transform).gameObject.AddComponent<PanelCoins>();
-            coins.valueText = Text("coinsText", coins.transform);
-            Image("coinIcon", coins.transform);
-            var hints = Ui("PanelHints", top.transform).gameObject.AddComponent<PanelHints>();
-            hints.valueText = Text("hintsText", hints.transform);
-            Image("hintIcon", hints.transform);
+            var coins = Panel<PanelCoins>(top.transform, "coins");
+            Panel<PanelHints>(top.transform, "hints");
 
             var main = Obj("MainController").AddComponent<Water.MainController>();
             main.backgroundCanvas = Canvas("BackgroundCanvas");
@@ -108,6 +104,17 @@ namespace Host
             albeza.onSecurePrefsInitialized.AddPersistentListener(app.OnSecurePrefsInitialized);
             albeza.onButtonExClicked.AddPersistentListener(app.OnButtonExClicked);
             albeza.onShouldShowGDPRConsent.AddPersistentListener(main.ShowGDPR);
+        }
+
+        /// <summary>
+        /// A coin or hint panel: its value text and the icon the currency effect flies to.
+        /// </summary>
+        static T Panel<T>(Transform parent, string currency) where T : PanelCurrency
+        {
+            var panel = Ui(typeof(T).Name, parent).gameObject.AddComponent<T>();
+            panel.valueText = Text(currency + "Text", panel.transform);
+            Image(currency + "Icon", panel.transform);
+            return panel;
         }
 
         static T Item<T>(string name, Transform parent, float x, float y) where T : Item
@@ -198,9 +205,7 @@ namespace Host
         {
             var shop = Obj("ShopController").AddComponent<ShopController>();
             var ui = Canvas("Canvas", shop.transform).transform;
-            var coins = Ui("PanelCoins", ui).gameObject.AddComponent<PanelCoins>();
-            coins.valueText = Text("coinsText", coins.transform);
-            Image("coinIcon", coins.transform);
+            Panel<PanelCoins>(ui, "coins");
             string[] products = { "coins.1", "coins.2", "coins.3", "coins.4", "bundle.1" };
             foreach (var product in products)
             {

@@ -13,10 +13,8 @@ namespace Host
     {
         public static GameObject Main()
         {
-            var root = Ui("MainFlowView", null).gameObject;
-            root.AddComponent<Canvas>();
-            var view = root.AddComponent<MainFlowView>();
-            var game = view.panelGame = Ui("panelGame", root.transform);
+            var view = View<MainFlowView>();
+            var game = view.panelGame = Ui("panelGame", view.transform);
             view.levelText = Text("levelText", game);
             view.ink = Slider("ink", game);
             view.inkText = Text("inkText", game);
@@ -32,7 +30,7 @@ namespace Host
             Button("buttonRetry", game, view.Retry);
             Button("buttonShop", game, view.Shop);
 
-            var result = view.panelResult = Ui("panelResult", root.transform, false);
+            var result = view.panelResult = Ui("panelResult", view.transform, false);
             view.resultLevelText = Text("resultLevelText", result);
             view.stars = Many(3, i => Group("star" + (i + 1), result));
             view.starEffects = Many(3, i => Ui("starEffect" + (i + 1), result, false).gameObject);
@@ -45,15 +43,13 @@ namespace Host
             view.animatedTransforms = new[] { ButtonRect("buttonLevels", result, view.ChooseLevels), ButtonRect("buttonHomeResult", result, view.Home), ButtonRect("buttonRetryResult", result, view.Retry), view.panelCrossPromo };
             view.soundStar = Clip("star");
             view.soundComplete = Clip("complete");
-            return root;
+            return view.gameObject;
         }
 
         public static GameObject DontDrop()
         {
-            var root = Ui("DontDropFlowView", null).gameObject;
-            root.AddComponent<Canvas>();
-            var view = root.AddComponent<DontDropFlowView>();
-            var game = view.panelGame = Ui("panelGame", root.transform);
+            var view = View<DontDropFlowView>();
+            var game = view.panelGame = Ui("panelGame", view.transform);
             view.levelText = Text("levelText", game);
             view.panelTimer = Ui("panelTimer", game, false);
             view.panelTimerText = Text("panelTimerText", view.panelTimer);
@@ -63,7 +59,7 @@ namespace Host
             view.tutorial = Ui("tutorial", game);
             view.soundPop = Clip("pop");
 
-            var result = view.panelResult = Ui("panelResult", root.transform, false);
+            var result = view.panelResult = Ui("panelResult", view.transform, false);
             view.panelReward = Ui("panelReward", result);
             view.rewardText = Text("rewardText", view.panelReward);
             view.bonusRewardText = Text("bonusRewardText", result);
@@ -71,36 +67,41 @@ namespace Host
             view.buttonSkip = ButtonRect("buttonSkip", result, view.NextLevel);
             view.buttonNextLevel = ButtonRect("buttonNextLevel", result, view.NextLevel);
             view.resultAnimatedTransforms = new[] { view.panelReward, view.buttonWatchVideo, view.buttonNextLevel };
-            return root;
+            return view.gameObject;
         }
 
         public static GameObject TurnOn()
         {
-            var root = Ui("TurnOnFlowView", null).gameObject;
-            root.AddComponent<Canvas>();
-            var view = root.AddComponent<TurnOnFlowView>();
-            view.levelText = Text("levelText", root.transform);
-            view.panelTimer = Ui("panelTimer", root.transform, false);
+            var view = View<TurnOnFlowView>();
+            view.levelText = Text("levelText", view.transform);
+            view.panelTimer = Ui("panelTimer", view.transform, false);
             view.panelTimerText = Text("panelTimerText", view.panelTimer);
-            view.powerBar = Slider("powerBar", root.transform);
-            Button("buttonHome", root.transform, view.Home);
-            Button("buttonRetry", root.transform, view.Retry);
-            return root;
+            view.powerBar = Slider("powerBar", view.transform);
+            Button("buttonHome", view.transform, view.Home);
+            Button("buttonRetry", view.transform, view.Retry);
+            return view.gameObject;
         }
 
         public static GameObject Flip()
         {
-            var root = Ui("FlipFlowView", null).gameObject;
-            root.AddComponent<Canvas>();
-            var view = root.AddComponent<FlipFlowView>();
-            view.scoreText = Text("scoreText", root.transform);
-            view.bestScoreText = Text("bestScoreText", root.transform);
-            view.tutorial = Ui("tutorial", root.transform);
-            view.panelRevive = Ui("panelRevive", root.transform, false);
+            var view = View<FlipFlowView>();
+            view.scoreText = Text("scoreText", view.transform);
+            view.bestScoreText = Text("bestScoreText", view.transform);
+            view.tutorial = Ui("tutorial", view.transform);
+            view.panelRevive = Ui("panelRevive", view.transform, false);
             view.panelReviveText = Text("panelReviveText", Button("buttonRevive", view.panelRevive, view.Revive).transform);
             Button("buttonSkipRevive", view.panelRevive, view.SkipRevive);
-            Button("buttonHome", root.transform, view.Home);
-            return root;
+            Button("buttonHome", view.transform, view.Home);
+            return view.gameObject;
+        }
+
+        /// <summary>
+        /// A view's root: a canvas holding the view component, named after its type.
+        /// </summary>
+        static T View<T>() where T : BaseFlowView
+        {
+            var canvas = Ui(typeof(T).Name, null).gameObject.AddComponent<Canvas>();
+            return canvas.gameObject.AddComponent<T>();
         }
 
         /// <summary>
