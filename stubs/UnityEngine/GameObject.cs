@@ -199,7 +199,7 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        void Collect<T>(List<T> found, bool recursive, bool includeInactive)
+        internal void Collect<T>(List<T> found, bool recursive, bool includeInactive)
         {
             if (includeInactive || activeInHierarchy)
             {

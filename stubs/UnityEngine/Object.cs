@@ -97,15 +97,9 @@ namespace UnityEngine
             List<T> found = new List<T>();
             foreach (GameObject go in Runner.Objects)
             {
-                if (!go.destroyed && go.activeInHierarchy)
+                if (!go.destroyed)
                 {
-                    foreach (Component c in go.components)
-                    {
-                        if (c is T t && !c.destroyed)
-                        {
-                            found.Add(t);
-                        }
-                    }
+                    go.Collect(found, false, false);
                 }
             }
             return found.ToArray();
