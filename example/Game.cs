@@ -80,9 +80,10 @@ namespace Host
         /// </summary>
         static string Drag(float[] points)
         {
-            if (Touchable.IsBlocking)
+            string blocked = Blocked();
+            if (blocked != null)
             {
-                return "input blocked";
+                return blocked;
             }
 
             var world = Enumerable.Range(0, points.Length / 2).Select(i => new Vector3(points[2 * i], points[2 * i + 1], 0f)).ToList();
@@ -103,26 +104,44 @@ namespace Host
         }
 
         /// <summary>
-        /// Presses the Nth active ButtonEx whose onClick calls Type.Method.
+        /// Why the player's input is refused now (the game's input blocker, or a native popup, which is
+        /// modal), else null.
         /// </summary>
-        static string Click(string target, int index)
+        static string Blocked()
         {
             if (Touchable.IsBlocking)
             {
                 return "input blocked";
             }
+            return MNPopup.OnScreen != null ? "input blocked by the popup: " + MNPopup.OnScreen : null;
+        }
+
+        /// <summary>
+        /// Presses the Nth active ButtonEx whose onClick calls Type.Method, or, for Type.OnPointerClick,
+        /// the Nth active pointer-click handler of that type (a text link), at its centre.
+        /// </summary>
+        static string Click(string target, int index)
+        {
+            string blocked = Blocked();
+            if (blocked != null)
+            {
+                return blocked;
+            }
 
             var parts = target.Split('.');
-            var button = UnityEngine.Object.FindObjectsOfType<ButtonEx>()
-                .Where(b => b.gameObject.activeInHierarchy && b.interactable && Calls(b, parts[0], parts[1]))
+            var pressed = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(c => c.gameObject.activeInHierarchy && (c is ButtonEx b
+                    ? b.interactable && Calls(b, parts[0], parts[1])
+                    : c is IPointerClickHandler && c.GetType().Name == parts[0] && parts[1] == "OnPointerClick"))
                 .Skip(index - 1).FirstOrDefault();
-            if (button == null)
+            if (pressed == null)
             {
                 return "no button " + target;
             }
 
-            Runner.SetMouse(button.transform.position, false);
-            button.OnPointerClick(new PointerEventData(null));
+            Runner.SetMouse(pressed.transform.position, false);
+            Runner.Step();
+            ((IPointerClickHandler)pressed).OnPointerClick(new PointerEventData(null));
             Runner.Step();
             return string.Empty;
         }

@@ -34,7 +34,6 @@ namespace Host
             var albeza = Obj("AlbezaController").AddComponent<AlbezaController>();
             albeza.securePrefsKey = "water-prefs";
             albeza.securePrefsSerializeKey = "water-save";
-            albeza.soundClick = Clip("click");
             albeza.iapItems = new AlbezaController.IAPItem[0];
             albeza.forceGDPR = forceGdpr;
             Obj("InputBlocker", albeza.transform).AddComponent<Touchable>();

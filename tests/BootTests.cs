@@ -302,7 +302,7 @@ namespace Water.Tests
 
             Run("click MainController.ShowRateUs");
 
-            Assert.Equal(clicks + 2, Count(Log, "Audio: play click"));
+            Assert.Equal(clicks + 1, Count(Log, "Audio: play click"));
             Assert.True(DOTween.IsTweening(button));
             Assert.True(button.localScale.x < 1f);
             Run("wait 1");

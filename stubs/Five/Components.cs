@@ -83,10 +83,11 @@ namespace Five
 		public static Vector3 ToVector3(this Vector2 vector) { return new Vector3(vector.x, vector.y, 0f); }
 	}
 
-	/// <summary>Sound and music plays are logged; muted, nothing plays.</summary>
+	/// <summary>Sound and music plays are logged; muted, nothing plays, and the music given starts on Unmute.</summary>
 	public class AudioManager : Singleton<AudioManager>
 	{
 		bool muted;
+		AudioClip music;
 
 		public void Play(AudioClip clip, float volume = 1f)
 		{
@@ -98,6 +99,7 @@ namespace Five
 
 		public void PlayMusic(AudioClip clip)
 		{
+			music = clip;
 			if (!muted && clip != null)
 			{
 				Debug.Log("Audio: music " + clip.name);
@@ -105,6 +107,13 @@ namespace Five
 		}
 
 		public void Mute() { muted = true; }
-		public void Unmute() { muted = false; }
+		public void Unmute()
+		{
+			if (muted)
+			{
+				muted = false;
+				PlayMusic(music);
+			}
+		}
 	}
 }
