@@ -125,7 +125,7 @@ namespace Water.Tests
 
         [Theory]
         [InlineData("MainFlowView.NextLevel", "Main Game", "levelText: Level 2")]
-        [InlineData("MainFlowView.ChooseLevels", "Main Levels", "starText: 3/93")]
+        [InlineData("MainFlowView.ChooseLevels", "Main Levels", "starText: 3/120")]
         [InlineData("MainFlowView.Home", "Main", "levelText: LEVEL 2")]
         [InlineData("MainFlowView.Gacha", "Main Game Gacha", "resultLevelText: Level 1")]
         public void ThreeStarsOfferThePrizeWheelAndTheResultLeadsOn(string button, string scenes, string text)
