@@ -118,7 +118,8 @@ namespace Host
 
         /// <summary>
         /// Presses the Nth active ButtonEx whose onClick calls Type.Method, or, for Type.OnPointerClick,
-        /// the Nth active pointer-click handler of that type (a text link), at its centre.
+        /// the Nth active pointer-click handler of that type (a text link), at its centre. The pointer's
+        /// frame runs first, so the press is refused if that frame brings up a popup or takes the button away.
         /// </summary>
         static string Click(string target, int index)
         {
@@ -141,6 +142,15 @@ namespace Host
 
             Runner.SetMouse(pressed.transform.position, false);
             Runner.Step();
+            blocked = Blocked();
+            if (blocked != null)
+            {
+                return blocked;
+            }
+            if (pressed == null || !pressed.isActiveAndEnabled)
+            {
+                return "no button " + target;
+            }
             ((IPointerClickHandler)pressed).OnPointerClick(new PointerEventData(null));
             Runner.Step();
             return string.Empty;
