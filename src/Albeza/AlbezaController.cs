@@ -552,22 +552,22 @@ namespace Albeza {
 			//Unity Analytics
 			#pragma warning disable 0618
 			try{
-				UnityEngine.Analytics.Analytics.enabled = UnityEngine.Analytics.Analytics.enabled && analytics;
+				UnityEngine.Analytics.Analytics.enabled = analytics;
 			} catch(Exception e){
 				Debug.LogError(e);
 			}
 			try{
-				UnityEngine.Analytics.Analytics.deviceStatsEnabled = UnityEngine.Analytics.Analytics.deviceStatsEnabled && analytics;
+				UnityEngine.Analytics.Analytics.deviceStatsEnabled = analytics;
 			} catch(Exception e){
 				Debug.LogError(e);
 			}
 			try{
-				UnityEngine.Analytics.Analytics.limitUserTracking = UnityEngine.Analytics.Analytics.limitUserTracking || !analytics;
+				UnityEngine.Analytics.Analytics.limitUserTracking = !analytics;
 			} catch(Exception e){
 				Debug.LogError(e);
 			}
 			try{
-				UnityEngine.Analytics.PerformanceReporting.enabled = UnityEngine.Analytics.PerformanceReporting.enabled && analytics;
+				UnityEngine.Analytics.PerformanceReporting.enabled = analytics;
 			} catch(MissingMethodException){
 			} catch(Exception e){
 				Debug.LogError(e);
@@ -998,7 +998,7 @@ namespace Albeza {
 		}
 
 		public void ShowBannerAd () {
-			ShowBannerAd (AlbezaSettings.MoPubBannerAdIds [0]);
+			ShowBannerAd (moPubBannerAdId);
 		}
 
 		public void ShowBannerAd (string unitId) {
@@ -1006,7 +1006,7 @@ namespace Albeza {
 		}
 
 		public void HideBannerAd () {
-			HideBannerAd (AlbezaSettings.MoPubBannerAdIds [0]);
+			HideBannerAd (moPubBannerAdId);
 		}
 
 		public void HideBannerAd (string unitId) {

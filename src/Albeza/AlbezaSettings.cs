@@ -32,7 +32,7 @@ namespace Albeza
 			"YOUR_MOPUB_REWARDED_AD_ID",
 		};
 		/// <summary>
-		/// Two banner ids are listed, so callers may rotate between them.
+		/// A phone and a tablet banner id; AlbezaController uses the one that fits the screen.
 		/// </summary>
 		public static readonly string[] MoPubBannerAdIds =
 		{

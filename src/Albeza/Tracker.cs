@@ -6,6 +6,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Five;
 
@@ -89,13 +90,14 @@ namespace Albeza
 
 		/// <summary>
 		/// Each read adds the time since the previous read to the stored total and moves the
-		/// marker, so reading twice in a row adds almost nothing. Before InitializeSession the
-		/// marker is unset and the added span spans all ticks since year one.
+		/// marker, so reading twice in a row adds almost nothing. A read before InitializeSession
+		/// starts the session first, so it adds nothing.
 		/// </summary>
 		public static long PlayTimeActive
 		{
 			get
 			{
+				InitializeSession();
 				var time = SecurePrefs.AddLong(
 					PrefsActiveTime,
 					DateTime.UtcNow.Ticks - lastTrackTime.GetValueOrDefault().Ticks
@@ -130,17 +132,14 @@ namespace Albeza
 			return SecurePrefs.AddLong(TrackerPrefix + key, amount);
 		}
 
-		/// <summary>
-		/// Uses the current culture, so the separator may be a comma on some devices.
-		/// </summary>
 		public static string Decimal(double v)
 		{
-			return string.Format("{0:0.00}", v);
+			return string.Format(CultureInfo.InvariantCulture, "{0:0.00}", v);
 		}
 
 		public static string Decimal3(double v)
 		{
-			return string.Format("{0:0.000}", v);
+			return string.Format(CultureInfo.InvariantCulture, "{0:0.000}", v);
 		}
 
 		#region Payload Types
@@ -293,7 +292,7 @@ namespace Albeza
 			{
 				// Later payloads overwrite earlier ones on the same key; a null value throws here.
 				foreach (var kvp in payloads[i])
-					body[kvp.Key] = kvp.Value.ToString();
+					body[kvp.Key] = kvp.Value is IFormattable value ? value.ToString(null, CultureInfo.InvariantCulture) : kvp.Value.ToString();
 			}
 
 			if (onEventLogged != null)
