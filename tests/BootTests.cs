@@ -177,6 +177,19 @@ namespace Water.Tests
         }
 
         [Fact]
+        public void AConsentToggleCopiedAsTheEngineLoadsItKeepsItsSceneListeners()
+        {
+            Start(forceGdpr: true);
+            var changes = new List<bool>();
+            var toggle = GDPRController.Instance.toggleAds;
+            toggle.onToggleChanged.AddPersistentListener(changes.Add);
+
+            Object.Instantiate(toggle).OnClick();
+
+            Assert.Equal(new[] { true }, changes);
+        }
+
+        [Fact]
         public void EventsAreForwardedByNameOnlyWhileAnalyticsConsentLasts()
         {
             Start(forceGdpr: true);

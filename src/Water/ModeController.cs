@@ -10,12 +10,12 @@ namespace Water {
 		/// Draws the hint path and fits a click box around it.
 		/// </summary>
 		public void SetData (Vector2[] points) {
-			// The bounds start at the origin, so the box always includes (0, 0) as well as the
-			// points.
+			// The bounds start at the first point, so the box holds the points alone.
 			var bounds = new Bounds();
 			var vectors = new Vector3[points.Length];
 			for (var i = 0; i < vectors.Length; i++) {
 				vectors[i] = points[i].ToVector3();
+				if (i == 0) bounds.center = vectors[i];
 				bounds.Encapsulate(vectors[i]);
 			}
 

@@ -61,11 +61,12 @@ namespace Water
 
         void Update()
         {
-            // Space captures a thumbnail and keeps it in temp.
+            // Space captures a thumbnail and keeps it in temp, in place of the previous one.
             if (Input.GetKeyUp(KeyCode.Space))
             {
                 Capture((tex) =>
                 {
+                    Destroy(temp);
                     temp = tex;
                 });
             }

@@ -46,6 +46,7 @@ namespace Water
         /// A concrete subclass gives the generic UnityEvent&lt;bool&gt; a non-generic type that
         /// Unity can serialize.
         /// </summary>
+        [System.Serializable]
         public class OnToggleChangedEvent : UnityEvent<bool>
         {
 

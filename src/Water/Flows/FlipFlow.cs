@@ -113,15 +113,17 @@ namespace Water.Flows
             // most 0.1).
             bool velocityStop = glass.rb.velocity.magnitude <= 0.1f && Mathf.Abs(glass.rb.angularVelocity) <= 0.1f;
             
+            // A press is taken while the glass still moves too, so a flick released once it rests
+            // starts where it was pressed.
+            if (Input.GetMouseButtonDown(0))
+            {
+                startMousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition).ToVector2();
+                (SceneSingleton<GameController>.Instance.View as FlipFlowView).HideTutorial();
+            }
+
             if (velocityStop)
             {
                 SceneSingleton<DrawController>.Instance.SetDrawMode(DrawController.DrawMode.InvalidOnly);
-
-                if (Input.GetMouseButtonDown(0))
-                {
-                    startMousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition).ToVector2();
-                    (SceneSingleton<GameController>.Instance.View as FlipFlowView).HideTutorial();
-                }
 
                 if (Input.GetMouseButtonUp(0))
                 {
@@ -149,10 +151,11 @@ namespace Water.Flows
                         
                         glass.ForceExcited();
 
-                        // Spin counters and the jump time reset at each launch; lastJump lets
-                        // collisions in the next 0.5 s be ignored.
+                        // Spin counters, the last angle and the jump time reset at each launch;
+                        // lastJump lets collisions in the next 0.5 s be ignored.
                         rotation = 0f;
                         rotationCheck = 0f;
+                        lastRotation = glass.rb.rotation;
                         lastJump = Time.time;
                     }
                 }

@@ -7,6 +7,7 @@ namespace Water.Items {
 	/// Turns touching drops into steam; listeners get every contact object, drop or not.
 	/// </summary>
 	public class HotItem : Item {
+		[System.Serializable]
 		public class OnContactEvent : UnityEvent<GameObject> { }
 
 		float lastAudioPlayTime;
