@@ -203,7 +203,7 @@ namespace Water
                 });
 
                 popup.AddAction("YES", delegate() {
-                    Singleton<AlbezaController>.Instance.SaveProgress();
+                    AlbezaController.Instance.SaveProgress();
                     Application.Quit();
                 });
 
@@ -667,7 +667,7 @@ namespace Water
                 yield return null;
             }
 
-            SceneSingleton<NotEnoughCoinsController>.Instance.SetCallback(callback);
+            NotEnoughCoinsController.Instance.SetCallback(callback);
         }
 
         public void NewGacha()

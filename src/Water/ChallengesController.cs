@@ -79,7 +79,7 @@ namespace Water
             PanelFade.Show(delegate() {
                 AlbezaController.Instance.EnableInput();
                 SceneManager.UnloadSceneAsync("Challenges");
-                SceneSingleton<MainController>.Instance.Start();
+                MainController.Instance.Start();
             });
         }
     }

@@ -48,11 +48,11 @@ namespace Water
 		public bool IsHintShown { get { return isHintShown; } }
 		public bool IsTutorial { get { return isTutorial; } }
 
-		Metadata Metadata { get { return SceneSingleton<LevelController>.Instance.Metadata; } }
+		Metadata Metadata { get { return LevelController.Instance.Metadata; } }
 
 		void Update()
 		{
-			if (SceneSingleton<LevelController>.Instance.IsFinished)
+			if (LevelController.Instance.IsFinished)
 			{
 				isDrawing = false;
 				return;
@@ -275,7 +275,7 @@ namespace Water
 			line.rb.mass = length;
 			lines.Add(line);
 
-			SceneSingleton<LevelController>.Instance.StartSimulation();
+			LevelController.Instance.StartSimulation();
 			onDrawEnded.Invoke();
 		}
 	}

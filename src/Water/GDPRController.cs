@@ -22,15 +22,15 @@ namespace Water
         {
             // Toggles start from the stored consent values. The second argument is passed as false
             // in every call here.
-            toggleAnalytics.SetState(Singleton<AlbezaController>.Instance.AnalyticsConsent, false);
-            toggleAds.SetState(Singleton<AlbezaController>.Instance.AdsConsent, false);
+            toggleAnalytics.SetState(AlbezaController.Instance.AnalyticsConsent, false);
+            toggleAds.SetState(AlbezaController.Instance.AdsConsent, false);
         }
 
         public void Back()
         {
             // The main UI is refreshed before the scene unloads so it shows the consent just
             // saved.
-            SceneSingleton<MainController>.Instance.UpdateGDPRUI();
+            MainController.Instance.UpdateGDPRUI();
             SceneManager.UnloadSceneAsync("GDPR");
         }
 
@@ -76,8 +76,8 @@ namespace Water
 
         public void AcceptAll()
         {
-            Singleton<AlbezaController>.Instance.SetConsentEnabled(true, true);
-            Singleton<AlbezaController>.Instance.SaveProgress();
+            AlbezaController.Instance.SetConsentEnabled(true, true);
+            AlbezaController.Instance.SaveProgress();
             Back();
         }
 
@@ -96,8 +96,8 @@ namespace Water
 
         public void Understand()
         {
-            Singleton<AlbezaController>.Instance.SetConsentEnabled(toggleAnalytics.IsOn, toggleAds.IsOn);
-            Singleton<AlbezaController>.Instance.SaveProgress();
+            AlbezaController.Instance.SetConsentEnabled(toggleAnalytics.IsOn, toggleAds.IsOn);
+            AlbezaController.Instance.SaveProgress();
             Back();
         }
     }

@@ -33,13 +33,13 @@ namespace Water {
 
 		public void Spin () {
 			// Input stays off until the prize is paid and progress saved.
-			Singleton<Albeza.AlbezaController>.Instance.DisableInput();
+			Albeza.AlbezaController.Instance.DisableInput();
 			StartCoroutine(SpinCoroutine());
 		}
 
 		public void SpinAgain () {
-			Singleton<AppController>.Instance.ShowRewardedAd(() => {
-				Singleton<AppController>.Instance.NewGacha();
+			AppController.Instance.ShowRewardedAd(() => {
+				AppController.Instance.NewGacha();
 			}, "spin_again");
 		}
 
@@ -65,7 +65,7 @@ namespace Water {
 				
 				// One tick sound per 50 degrees turned, at a random volume.
 				if (tickTime >= 50) {
-					Singleton<AudioManager>.Instance.Play(soundSpin, Random.Range(0.5f, 1f));
+					AudioManager.Instance.Play(soundSpin, Random.Range(0.5f, 1f));
 					tickTime = 0;
 				}
 			});
@@ -119,18 +119,18 @@ namespace Water {
 			}
 			
 			if (hints > 0) {
-				Singleton<AppController>.Instance.AddHints(hints, "spin");
-				Singleton<CurrencyEffectController>.Instance.SpawnHints(hints, wheel.transform.position, PanelHints.Instance);
+				AppController.Instance.AddHints(hints, "spin");
+				CurrencyEffectController.Instance.SpawnHints(hints, wheel.transform.position, PanelHints.Instance);
 			}
 
 			if (coins > 0) {
-				Singleton<AppController>.Instance.AddCoins(coins, "spin");
-				Singleton<CurrencyEffectController>.Instance.SpawnCoins(coins, wheel.transform.position, PanelCoins.Instance);
+				AppController.Instance.AddCoins(coins, "spin");
+				CurrencyEffectController.Instance.SpawnCoins(coins, wheel.transform.position, PanelCoins.Instance);
 			}
 
 			// Save before input returns, so the reward is stored before the player can leave.
-			Singleton<Albeza.AlbezaController>.Instance.SaveProgress();
-			Singleton<Albeza.AlbezaController>.Instance.EnableInput();
+			Albeza.AlbezaController.Instance.SaveProgress();
+			Albeza.AlbezaController.Instance.EnableInput();
 
 			yield return Wait.For(1.5f);
 			buttonSpinAgain.gameObject.SetActive(true);

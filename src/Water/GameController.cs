@@ -37,7 +37,7 @@ namespace Water {
 		/// <summary>
 		/// Goes negative after the limit; Update retries when this is zero or less.
 		/// </summary>
-		public float TimeRemaining { get { return simulationMaxDuration - SceneSingleton<LevelController>.Instance.SimulationTime; } }
+		public float TimeRemaining { get { return simulationMaxDuration - LevelController.Instance.SimulationTime; } }
 		public float SimulationMaxDuration { get { return simulationMaxDuration; } }
 		public float SimulationMinResetDuration { get { return simulationMinResetDuration; } }
 
@@ -55,25 +55,25 @@ namespace Water {
 
 			currentLevel = selectedLevel;
 			// Flow must be set before the view and level data are created.
-			SceneSingleton<LevelController>.Instance.Initialize(Singleton<AppController>.Instance.LoadFlow(selectedGameClass));
+			LevelController.Instance.Initialize(AppController.Instance.LoadFlow(selectedGameClass));
 
-			view = Instantiate(Singleton<AppController>.Instance.LoadView(selectedGameClass));
+			view = Instantiate(AppController.Instance.LoadView(selectedGameClass));
 			view.Initialize();
 
-			SceneSingleton<LevelController>.Instance.onCompleted.AddListener(LevelController_onComplete);
-			SceneSingleton<LevelController>.Instance.onFailed.AddListener(LevelController_onFailed);
+			LevelController.Instance.onCompleted.AddListener(LevelController_onComplete);
+			LevelController.Instance.onFailed.AddListener(LevelController_onFailed);
 			// Listeners are added before Deserialize and Ready so no completion or failure event
 			// is missed.
-			SceneSingleton<LevelController>.Instance.Deserialize(Singleton<AppController>.Instance.LoadLevel(selectedGameClass, currentLevel).text);
-			SceneSingleton<LevelController>.Instance.Ready();
+			LevelController.Instance.Deserialize(AppController.Instance.LoadLevel(selectedGameClass, currentLevel).text);
+			LevelController.Instance.Ready();
 
-			if (!SceneSingleton<DrawController>.Instance.IsTutorial && showHintOnRetry) {
-				SceneSingleton<DrawController>.Instance.Hint();
+			if (!DrawController.Instance.IsTutorial && showHintOnRetry) {
+				DrawController.Instance.Hint();
 			}
 
 			showHintOnRetry = false;
 
-			Singleton<Albeza.AlbezaController>.Instance.RefreshAllAds();
+			Albeza.AlbezaController.Instance.RefreshAllAds();
 		}
 
 		/// <summary>
@@ -93,9 +93,9 @@ namespace Water {
 		void Update () {
 			// The timer only runs while simulating; isRetrying stops a second Retry while the fade
 			// is still running.
-			if (SceneSingleton<LevelController>.Instance.IsSimulated && !isRetrying && !isCompleted && !isTimerDisabled && TimeRemaining <= 0) {
+			if (LevelController.Instance.IsSimulated && !isRetrying && !isCompleted && !isTimerDisabled && TimeRemaining <= 0) {
 				if (selectedGameClass == "main") {
-					((MainFlow)SceneSingleton<LevelController>.Instance.Flow).LogFailureEvent();
+					((MainFlow)LevelController.Instance.Flow).LogFailureEvent();
 				}
 
 				Retry();
@@ -114,31 +114,31 @@ namespace Water {
 			// Resets only while more than the minimum time is left, so a nearly expired run cannot
 			// be extended.
 			if (TimeRemaining > simulationMinResetDuration) {
-				SceneSingleton<LevelController>.Instance.ResetSimulationTimer();
+				LevelController.Instance.ResetSimulationTimer();
 			}
 		}
 
 		public void Home () {
-			Singleton<Albeza.AlbezaController>.Instance.DisableInput();
+			Albeza.AlbezaController.Instance.DisableInput();
 			PanelFade.Show(() => {
-				Singleton<Albeza.AlbezaController>.Instance.EnableInput();
+				Albeza.AlbezaController.Instance.EnableInput();
 				Items.Pipe.ClearWaters();
 				UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync("Game");
-				SceneSingleton<MainController>.Instance.Start();
+				MainController.Instance.Start();
 			});
 		}
 
 		public void Retry () {
 			// Runs before the fade so the same level is chosen again.
-			Singleton<AppController>.Instance.ChooseLevel(selectedGameClass, currentLevel);
+			AppController.Instance.ChooseLevel(selectedGameClass, currentLevel);
 
 			isRetrying = true;
-			Singleton<Albeza.AlbezaController>.Instance.DisableInput();
+			Albeza.AlbezaController.Instance.DisableInput();
 			PanelFade.Show(() => {
-				Singleton<Albeza.AlbezaController>.Instance.EnableInput();
+				Albeza.AlbezaController.Instance.EnableInput();
 				Items.Pipe.ClearWaters();
 				// Read before the unload, while the DrawController of this scene still exists.
-				showHintOnRetry = SceneSingleton<DrawController>.Instance.IsHintShown;
+				showHintOnRetry = DrawController.Instance.IsHintShown;
 				UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync("Game");
 				// Additive reload; the other loaded scenes stay.
 				UnityEngine.SceneManagement.SceneManager.LoadScene("Game", UnityEngine.SceneManagement.LoadSceneMode.Additive);
@@ -152,9 +152,9 @@ namespace Water {
 			}
 
 			// DrawController may already be gone when this fires.
-			if (SceneSingleton<DrawController>.Instance != null) {
-				SceneSingleton<DrawController>.Instance.UpdateDrawings(true);
-				SceneSingleton<DrawController>.Instance.SetDrawMode(DrawController.DrawMode.Disabled);
+			if (DrawController.Instance != null) {
+				DrawController.Instance.UpdateDrawings(true);
+				DrawController.Instance.SetDrawMode(DrawController.DrawMode.Disabled);
 			}
 
 			isCompleted = true;

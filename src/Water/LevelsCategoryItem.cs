@@ -39,7 +39,7 @@ namespace Water
         /// </summary>
         private void OnDestroy()
         {
-            if (Singleton<AppController>.Instance.HasCustomLevelPreview(startLevel, "thumbs_"))
+            if (AppController.Instance.HasCustomLevelPreview(startLevel, "thumbs_"))
             {
                 if (previewImage.texture != null)
                 {

@@ -106,10 +106,10 @@ namespace Water
                 AppController.Instance.ChooseLevel(l);
 
                 // Input stays off during the fade so a second tap cannot load the scene twice.
-                Singleton<AlbezaController>.Instance.DisableInput();
+                AlbezaController.Instance.DisableInput();
                 PanelFade.Show(() =>
                 {
-                    Singleton<AlbezaController>.Instance.EnableInput();
+                    AlbezaController.Instance.EnableInput();
                     SceneManager.UnloadSceneAsync("Levels");
                     GameController.SetGameInfo("main", l);
                     SceneManager.LoadScene("Game", LoadSceneMode.Additive);
@@ -121,12 +121,12 @@ namespace Water
 
         public void Home()
         {
-            Singleton<AlbezaController>.Instance.DisableInput();
+            AlbezaController.Instance.DisableInput();
             PanelFade.Show(() =>
             {
-                Singleton<AlbezaController>.Instance.EnableInput();
+                AlbezaController.Instance.EnableInput();
                 SceneManager.UnloadSceneAsync("Levels");
-                SceneSingleton<MainController>.Instance.Start();
+                MainController.Instance.Start();
             });
         }
 

@@ -50,7 +50,7 @@ namespace Water
         /// </summary>
         private void OnDestroy()
         {
-            if (Singleton<AppController>.Instance.HasCustomLevelPreview(level, "thumbs_"))
+            if (AppController.Instance.HasCustomLevelPreview(level, "thumbs_"))
             {
                 if (previewImage.texture != null)
                 {

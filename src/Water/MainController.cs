@@ -122,10 +122,10 @@ namespace Water
         /// </summary>
         void LoadScene(string name)
         {
-            Singleton<AlbezaController>.Instance.DisableInput();
+            AlbezaController.Instance.DisableInput();
             PanelFade.Show(() =>
             {
-                Singleton<AlbezaController>.Instance.EnableInput();
+                AlbezaController.Instance.EnableInput();
                 Pipe.ClearWaters();
                 SetMainUIEnabled(false);
                 SceneManager.LoadScene(name, LoadSceneMode.Additive);

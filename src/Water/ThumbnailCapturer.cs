@@ -41,9 +41,9 @@ namespace Water
             // width. For example, 1080x1920 with size 10 gives 5.625.
             camera.orthographicSize = ortho * ((float)Screen.width / Screen.height);
 
-            SceneSingleton<MainController>.Instance.backgroundCanvas.gameObject.SetActive(false);
+            MainController.Instance.backgroundCanvas.gameObject.SetActive(false);
             GetComponent<Camera>().Render();
-            SceneSingleton<MainController>.Instance.backgroundCanvas.gameObject.SetActive(true);
+            MainController.Instance.backgroundCanvas.gameObject.SetActive(true);
 
             Texture2D texture = new Texture2D(rt.width, rt.height, TextureFormat.ARGB32, false);
             texture.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);

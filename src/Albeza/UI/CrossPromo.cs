@@ -114,7 +114,7 @@ namespace Albeza.UI
 			private void adLoadListener_FailedToReceiveAd(int errorCode)
 			{
 				isLoaded = false;
-				Five.Singleton<AlbezaController>.Instance.StartCoroutine(PostRefresh());
+				AlbezaController.Instance.StartCoroutine(PostRefresh());
 			}
 
 			public void Preload(bool showOnLoad)

@@ -22,13 +22,13 @@ namespace Water.Flows
 
         private DontDropFlowView View
         {
-            get { return SceneSingleton<GameController>.Instance.View as DontDropFlowView; }
+            get { return GameController.Instance.View as DontDropFlowView; }
         }
 
         public override void OnInitialized()
         {
-            SceneSingleton<GameController>.Instance.DisableTimer();
-            SceneSingleton<DrawController>.Instance.onDrawEnded.AddListener(DrawController_onDrawEnded);
+            GameController.Instance.DisableTimer();
+            DrawController.Instance.onDrawEnded.AddListener(DrawController_onDrawEnded);
         }
 
         public override void OnItemSpawned(Item item)
@@ -59,7 +59,7 @@ namespace Water.Flows
 
             // The game's timer is off for this mode, but its remaining time still measures the
             // simulation against the maximum duration.
-            float timeRemaining = SceneSingleton<GameController>.Instance.TimeRemaining;
+            float timeRemaining = GameController.Instance.TimeRemaining;
 
             if (timeRemaining > 0f)
             {
@@ -76,9 +76,9 @@ namespace Water.Flows
 
             View.HideTimer();
 
-            long level = SceneSingleton<GameController>.Instance.CurrentLevel;
-            Singleton<AppController>.Instance.CompleteLevel("dont_drop", level, 1, SceneSingleton<LevelController>.Instance.SimulationTime);
-            Singleton<AppController>.Instance.ChooseLevel("dont_drop", level + 1);
+            long level = GameController.Instance.CurrentLevel;
+            AppController.Instance.CompleteLevel("dont_drop", level, 1, LevelController.Instance.SimulationTime);
+            AppController.Instance.ChooseLevel("dont_drop", level + 1);
 
             return State.Completed;
         }
@@ -88,14 +88,14 @@ namespace Water.Flows
         /// </summary>
         public bool Hint()
         {
-            Metadata metadata = SceneSingleton<LevelController>.Instance.Metadata;
+            Metadata metadata = LevelController.Instance.Metadata;
 
             if (metadata == null || metadata.data.hints == null || metadata.data.hints.Length == 0)
             {
                 return false;
             }
 
-            SceneSingleton<DrawController>.Instance.Hint();
+            DrawController.Instance.Hint();
             return true;
         }
 

@@ -74,25 +74,25 @@ namespace Water.Flows
 
         public override void OnInitialized()
         {
-            SceneSingleton<GameController>.Instance.DisableTimer();
-            SceneSingleton<DrawController>.Instance.SetDrawMode(DrawController.DrawMode.InvalidOnly);
+            GameController.Instance.DisableTimer();
+            DrawController.Instance.SetDrawMode(DrawController.DrawMode.InvalidOnly);
 
             // The global Physics2D limit is saved here and restored in OnDestroyed, so other modes
             // keep their own value.
             maxTranslationSpeed = Physics2D.maxTranslationSpeed;
             Physics2D.maxTranslationSpeed = 5f;
 
-            Singleton<AppController>.Instance.LogPlayChallengeEvent();
+            AppController.Instance.LogPlayChallengeEvent();
         }
 
         public override void OnReady()
         {
-            SceneSingleton<LevelController>.Instance.StartSimulation();
+            LevelController.Instance.StartSimulation();
 
             score = reviveScore;
             reviveScore = 0;
 
-            (SceneSingleton<GameController>.Instance.View as FlipFlowView).SetScore(score);
+            (GameController.Instance.View as FlipFlowView).SetScore(score);
         }
 
         public override void OnDestroyed()
@@ -107,7 +107,7 @@ namespace Water.Flows
         {
             // While the lose fade or a retry is running, input and spin tracking are frozen so
             // Lose cannot be triggered twice.
-            if (SceneSingleton<GameController>.Instance.IsRetrying || isLosing) return State.Progress;
+            if (GameController.Instance.IsRetrying || isLosing) return State.Progress;
 
             // Flicks are accepted only while the glass is almost still (speed and angular speed at
             // most 0.1).
@@ -118,12 +118,12 @@ namespace Water.Flows
             if (Input.GetMouseButtonDown(0))
             {
                 startMousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition).ToVector2();
-                (SceneSingleton<GameController>.Instance.View as FlipFlowView).HideTutorial();
+                (GameController.Instance.View as FlipFlowView).HideTutorial();
             }
 
             if (velocityStop)
             {
-                SceneSingleton<DrawController>.Instance.SetDrawMode(DrawController.DrawMode.InvalidOnly);
+                DrawController.Instance.SetDrawMode(DrawController.DrawMode.InvalidOnly);
 
                 if (Input.GetMouseButtonUp(0))
                 {
@@ -134,7 +134,7 @@ namespace Water.Flows
 
                     if (tossSpeed.y > 0f)
                     {
-                        SceneSingleton<DrawController>.Instance.SetDrawMode(DrawController.DrawMode.Disabled);
+                        DrawController.Instance.SetDrawMode(DrawController.DrawMode.Disabled);
 
                         glass.rb.AddForce(tossSpeed * 2.5f, ForceMode2D.Impulse);
                         
@@ -208,7 +208,7 @@ namespace Water.Flows
                 {
                     if (glass.IsExcited)
                     {
-                        SceneSingleton<GameController>.Instance.StartCoroutine(SnapCoroutine());
+                        GameController.Instance.StartCoroutine(SnapCoroutine());
 
                         // One point plus one per full turn past the first 100 degrees; for example
                         // a 370 degree spin gives 1, a 460 degree spin gives 2, and 90 degrees
@@ -217,14 +217,14 @@ namespace Water.Flows
 
                         score += reward;
 
-                        (SceneSingleton<GameController>.Instance.View as FlipFlowView).SetScore(score);
+                        (GameController.Instance.View as FlipFlowView).SetScore(score);
                         
                         // Coins are twice the points, so a 2 point flip pays 4 coins.
                         int coin = 2 * reward;
-                        Singleton<AppController>.Instance.AddCoins(coin, "challenge_flipy_glass");
+                        AppController.Instance.AddCoins(coin, "challenge_flipy_glass");
                         if (PanelCoins.Instance != null)
                         {
-                            Singleton<CurrencyEffectController>.Instance.SpawnCoins(coin, Camera.main.WorldToScreenPoint(glass.transform.position), PanelCoins.Instance);
+                            CurrencyEffectController.Instance.SpawnCoins(coin, Camera.main.WorldToScreenPoint(glass.transform.position), PanelCoins.Instance);
                         }
                     }
 
@@ -246,7 +246,7 @@ namespace Water.Flows
                 }
 
                 rb.mass = 0.1f;
-                lid.transform.SetParent(SceneSingleton<LevelController>.Instance.transform);
+                lid.transform.SetParent(LevelController.Instance.transform);
 
                 glass.ResetState();
             }
@@ -277,7 +277,7 @@ namespace Water.Flows
         {
             // isLosing blocks repeat calls, because both the stopper's onDisabled event and the
             // tilt check can trigger Lose.
-            if (SceneSingleton<GameController>.Instance.IsRetrying || SceneSingleton<GameController>.Instance.IsCompleted) return;
+            if (GameController.Instance.IsRetrying || GameController.Instance.IsCompleted) return;
             if (isLosing) return;
 
             isLosing = true;
@@ -292,8 +292,8 @@ namespace Water.Flows
                 // of a restart; with a zero score the scene reloads straight away.
                 if (score.Value > 0)
                 {
-                    SceneSingleton<LevelController>.Instance.gameObject.SetActive(false);
-                    (SceneSingleton<GameController>.Instance.View as FlipFlowView).ShowRevive();
+                    LevelController.Instance.gameObject.SetActive(false);
+                    (GameController.Instance.View as FlipFlowView).ShowRevive();
                     return;
                 }
 

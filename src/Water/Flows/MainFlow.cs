@@ -28,12 +28,12 @@ namespace Water.Flows
 
         public override void OnDeserialized()
         {
-            long level = SceneSingleton<GameController>.Instance.CurrentLevel;
+            long level = GameController.Instance.CurrentLevel;
             // Tutorial levels are chosen by fixed level numbers.
             if (level == 1 || level == 11 || level == 21 || level == 71 || level == 91)
             {
-                SceneSingleton<DrawController>.Instance.ShowTutorial();
-                Singleton<Albeza.Tracker>.Instance.Log("player.tutorial." + level, Albeza.Tracker.PayloadBasic());
+                DrawController.Instance.ShowTutorial();
+                Albeza.Tracker.Instance.Log("player.tutorial." + level, Albeza.Tracker.PayloadBasic());
             }
         }
 
@@ -89,7 +89,7 @@ namespace Water.Flows
                         lastGlassesVolume[i] = glasses[i].Volume;
                         isGlassVolumeChanged = true;
 
-                        SceneSingleton<GameController>.Instance.TryToResetSimulationTimer();
+                        GameController.Instance.TryToResetSimulationTimer();
                     }
                 }
 
@@ -100,7 +100,7 @@ namespace Water.Flows
                     {
                         isAllPipeEmpty = false;
 
-                        SceneSingleton<GameController>.Instance.TryToResetSimulationTimer();
+                        GameController.Instance.TryToResetSimulationTimer();
                     }
                 }
 
@@ -128,7 +128,7 @@ namespace Water.Flows
 
         public void LogFailureEvent()
         {
-            Singleton<Albeza.Tracker>.Instance.Log("player.failLevel" + SceneSingleton<GameController>.Instance.CurrentLevel, 
+            Albeza.Tracker.Instance.Log("player.failLevel" + GameController.Instance.CurrentLevel, 
                 Albeza.Tracker.PayloadBasic(),
                 AppController.PayloadFail());
         }
@@ -143,14 +143,14 @@ namespace Water.Flows
             // Defaults to 1 so the ratios below never divide by zero when no metadata exists.
             float inkCount = 1;
 
-            if (SceneSingleton<LevelController>.Instance.Metadata != null)
+            if (LevelController.Instance.Metadata != null)
             {
-                inkCount = SceneSingleton<LevelController>.Instance.Metadata.data.ink;
+                inkCount = LevelController.Instance.Metadata.data.ink;
             }
 
             // Stars come from the share of ink left: more than 66% gives 3, more than 33% gives 2,
             // anything else gives 1; overspending clamps to 0.
-            float inkReceived = Mathf.Max(0f, inkCount - SceneSingleton<DrawController>.Instance.InkUsed);
+            float inkReceived = Mathf.Max(0f, inkCount - DrawController.Instance.InkUsed);
 
             if (inkReceived / inkCount > 0.66f) return 3;
             else

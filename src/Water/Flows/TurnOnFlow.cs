@@ -46,7 +46,7 @@ namespace Water.Flows
 
         public override void OnInitialized()
         {
-            SceneSingleton<DrawController>.Instance.onDrawEnded.AddListener(DrawController_onDrawEnded);
+            DrawController.Instance.onDrawEnded.AddListener(DrawController_onDrawEnded);
         }
 
         public override void OnSimulationStarted()
@@ -59,7 +59,7 @@ namespace Water.Flows
 
         public override State OnUpdate()
         {
-            TurnOnFlowView view = SceneSingleton<GameController>.Instance.View as TurnOnFlowView;
+            TurnOnFlowView view = GameController.Instance.View as TurnOnFlowView;
 
             view.powerBar.maxValue = maxPower;
 
@@ -72,7 +72,7 @@ namespace Water.Flows
 
             if (lastPower != power)
             {
-                SceneSingleton<GameController>.Instance.TryToResetSimulationTimer();
+                GameController.Instance.TryToResetSimulationTimer();
                 lastPower = power;
             }
 
@@ -105,8 +105,8 @@ namespace Water.Flows
 
             if (powerRatio >= 1f)
             {
-                Singleton<AppController>.Instance.CompleteLevel("turn_on", SceneSingleton<GameController>.Instance.CurrentLevel, 1, SceneSingleton<LevelController>.Instance.SimulationTime);
-                Singleton<AppController>.Instance.ChooseLevel("turn_on", SceneSingleton<GameController>.Instance.CurrentLevel + 1);
+                AppController.Instance.CompleteLevel("turn_on", GameController.Instance.CurrentLevel, 1, LevelController.Instance.SimulationTime);
+                AppController.Instance.ChooseLevel("turn_on", GameController.Instance.CurrentLevel + 1);
                 return State.Completed;
             }
 
@@ -116,7 +116,7 @@ namespace Water.Flows
         private void DrawController_onDrawEnded()
         {
             // One stroke per attempt: drawing is disabled as soon as a stroke ends.
-            SceneSingleton<DrawController>.Instance.SetDrawMode(DrawController.DrawMode.Disabled);
+            DrawController.Instance.SetDrawMode(DrawController.DrawMode.Disabled);
         }
     }
 }

@@ -97,8 +97,8 @@ namespace Water.Items {
 			face.sprite = faceHappy;
 			SpawnParticles();
 			isSmiling = true;
-			Singleton<AudioManager>.Instance.Play(soundSmile);
-			Singleton<Albeza.AlbezaController>.Instance.TriggerTaptic(2f);
+			AudioManager.Instance.Play(soundSmile);
+			Albeza.AlbezaController.Instance.TriggerTaptic(2f);
 		}
 
 		/// <summary>
@@ -106,7 +106,7 @@ namespace Water.Items {
 		/// </summary>
 		public void FillWithWater () {
 			for (var i = 0; i < triggers.Length; i++) {
-				var go = SceneSingleton<Spawner>.Instance.Spawn("drop");
+				var go = Spawner.Instance.Spawn("drop");
 				go.transform.parent = Pipe.WaterContainer;
 				go.transform.position = triggers[i].transform.position;
 			}

@@ -22,9 +22,9 @@ namespace Water.Items {
 			onContact.Invoke(coll.gameObject);
 			
 			if (coll.gameObject.CompareTag("Drop")) {
-				var go = SceneSingleton<Spawner>.Instance.Spawn("steam");
+				var go = Spawner.Instance.Spawn("steam");
 				go.transform.position = coll.contacts[0].point;
-				SceneSingleton<Spawner>.Instance.UnSpawn(coll.gameObject.gameObject);
+				Spawner.Instance.UnSpawn(coll.gameObject.gameObject);
 
 				// At most one hiss every 0.5 s, with random volume and pitch so repeats vary.
 				if (Time.time - lastAudioPlayTime >= 0.5f) {

@@ -17,12 +17,12 @@ namespace Water.Flows.Views
 
         public virtual void Home()
         {
-            SceneSingleton<GameController>.Instance.Home();
+            GameController.Instance.Home();
         }
 
         public virtual void Retry()
         {
-            SceneSingleton<GameController>.Instance.Retry();
+            GameController.Instance.Retry();
         }
 
         /// <summary>
@@ -30,9 +30,9 @@ namespace Water.Flows.Views
         /// </summary>
         public virtual void Gacha()
         {
-            Singleton<AppController>.Instance.ShowRewardedAd(delegate
+            AppController.Instance.ShowRewardedAd(delegate
             {
-                Singleton<AppController>.Instance.NewGacha();
+                AppController.Instance.NewGacha();
             }, "result");
         }
     }

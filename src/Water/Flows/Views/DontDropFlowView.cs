@@ -42,10 +42,10 @@ namespace Water.Flows.Views
 
         public override void Initialize()
         {
-            levelText.text = SceneSingleton<GameController>.Instance.CurrentLevel + "/" + Singleton<AppController>.Instance.GetLevelCount("dont_drop");
+            levelText.text = GameController.Instance.CurrentLevel + "/" + AppController.Instance.GetLevelCount("dont_drop");
 
             // The tutorial shows only on level 1 while the challenge has never been completed.
-            tutorial.gameObject.SetActive(SceneSingleton<GameController>.Instance.CurrentLevel == 1 && !Singleton<AppController>.Instance.IsChallengeCompleted("dont_drop"));
+            tutorial.gameObject.SetActive(GameController.Instance.CurrentLevel == 1 && !AppController.Instance.IsChallengeCompleted("dont_drop"));
 
             buttonHintPriceText.text = RemoteVars.Get<int>("game", "dont_drop_hint").ToString();
 
@@ -86,7 +86,7 @@ namespace Water.Flows.Views
         
         public void PlayPopSound()
         {
-            Singleton<AudioManager>.Instance.Play(soundPop);
+            AudioManager.Instance.Play(soundPop);
         }
 
         public void MarkHintShown()
@@ -105,7 +105,7 @@ namespace Water.Flows.Views
 
         private IEnumerator ResultCoroutine()
         {
-            Singleton<AlbezaController>.Instance.DisableInput();
+            AlbezaController.Instance.DisableInput();
 
             yield return Wait.For(1f);
 
@@ -124,11 +124,11 @@ namespace Water.Flows.Views
             bool done = false;
             PanelFade.Show(delegate
             {
-                Singleton<AlbezaController>.Instance.EnableInput();
+                AlbezaController.Instance.EnableInput();
                 PanelFade.Hide();
 
                 Pipe.ClearWaters();
-                SceneSingleton<LevelController>.Instance.gameObject.SetActive(false);
+                LevelController.Instance.gameObject.SetActive(false);
                 panelGame.gameObject.SetActive(false);
                 panelResult.gameObject.SetActive(true);
 
@@ -172,13 +172,13 @@ namespace Water.Flows.Views
             }
 
             int hintCost = RemoteVars.Get<int>("game", "dont_drop_hint");
-            if (Singleton<AppController>.Instance.Coins >= hintCost)
+            if (AppController.Instance.Coins >= hintCost)
             {
                 // Coins are deducted only when the flow reports the hint was shown, but the hint
                 // is marked used either way.
-                if ((SceneSingleton<LevelController>.Instance.Flow as DontDropFlow).Hint())
+                if ((LevelController.Instance.Flow as DontDropFlow).Hint())
                 {
-                    Singleton<AppController>.Instance.AddCoins(-hintCost, "dont_drop_hint");
+                    AppController.Instance.AddCoins(-hintCost, "dont_drop_hint");
                 }
                 else
                 {
@@ -193,13 +193,13 @@ namespace Water.Flows.Views
             }
             else
             {
-                Singleton<AppController>.Instance.OpenShop();
+                AppController.Instance.OpenShop();
             }
         }
 
         public void BonusReward()
         {
-            Singleton<AppController>.Instance.ShowRewardedAd(delegate
+            AppController.Instance.ShowRewardedAd(delegate
             {
                 // The bonus adds to reward before NextLevel, which credits the combined amount
                 // once.
@@ -217,22 +217,22 @@ namespace Water.Flows.Views
 
         public IEnumerator NextLevelCoroutine()
         {
-            Singleton<AlbezaController>.Instance.DisableInput();
+            AlbezaController.Instance.DisableInput();
 
-            Singleton<AppController>.Instance.AddCoins(reward, "challenge_flippy_glass");
-            Singleton<CurrencyEffectController>.Instance.SpawnCoins(reward, panelReward.transform.position, PanelCoins.Instance);
+            AppController.Instance.AddCoins(reward, "challenge_flippy_glass");
+            CurrencyEffectController.Instance.SpawnCoins(reward, panelReward.transform.position, PanelCoins.Instance);
 
-            Singleton<AlbezaController>.Instance.SaveProgress();
+            AlbezaController.Instance.SaveProgress();
 
             yield return Wait.For(1.5f);
 
             // Once the current level passes the level count, the game returns to the challenge
             // menu in place of loading another level.
-            if (Singleton<AppController>.Instance.GetLevelCurrent("dont_drop") > Singleton<AppController>.Instance.GetLevelCount("dont_drop"))
+            if (AppController.Instance.GetLevelCurrent("dont_drop") > AppController.Instance.GetLevelCount("dont_drop"))
             {
                 PanelFade.Show(delegate
                 {
-                    Singleton<AlbezaController>.Instance.EnableInput();
+                    AlbezaController.Instance.EnableInput();
 
                     Pipe.ClearWaters();
                     SceneManager.UnloadSceneAsync("Game");
@@ -242,12 +242,12 @@ namespace Water.Flows.Views
             }
             else
             {
-                GameController.SetGameInfo("dont_drop", Singleton<AppController>.Instance.GetLevelCurrent("dont_drop"));
+                GameController.SetGameInfo("dont_drop", AppController.Instance.GetLevelCurrent("dont_drop"));
 
-                Singleton<AlbezaController>.Instance.DisableInput();
+                AlbezaController.Instance.DisableInput();
                 PanelFade.Show(delegate
                 {
-                    Singleton<AlbezaController>.Instance.EnableInput();
+                    AlbezaController.Instance.EnableInput();
 
                     Pipe.ClearWaters();
                     SceneManager.UnloadSceneAsync("Game");

@@ -21,7 +21,7 @@ namespace Water.Flows.Views
         private void Start()
         {
             // The best flip score is stored as the level's star count.
-            bestScore = Singleton<AppController>.Instance.GetLevelStars("flip", 1);
+            bestScore = AppController.Instance.GetLevelStars("flip", 1);
             bestScoreText.text = bestScore.ToString();
 
             SetScore(currentScore);
@@ -62,19 +62,19 @@ namespace Water.Flows.Views
             int reviveCost = RemoteVars.Get<int>("game", "flip_revive");
             // Both revive paths record the score before reloading; without enough coins the shop
             // opens and the panel stays open.
-            if (Singleton<AppController>.Instance.Coins >= reviveCost)
+            if (AppController.Instance.Coins >= reviveCost)
             {
-                Singleton<AppController>.Instance.AddCoins(-reviveCost, "revive_dont_drop");
+                AppController.Instance.AddCoins(-reviveCost, "revive_dont_drop");
 
-                Singleton<AppController>.Instance.CompleteLevel("flip", 1, currentScore.Value, 0f);
+                AppController.Instance.CompleteLevel("flip", 1, currentScore.Value, 0f);
 
-                Singleton<AlbezaController>.Instance.SaveProgress();
+                AlbezaController.Instance.SaveProgress();
 
-                Singleton<AlbezaController>.Instance.DisableInput();
+                AlbezaController.Instance.DisableInput();
                 PanelFade.Show(delegate
                 {
                     PanelFade.Hide();
-                    Singleton<AlbezaController>.Instance.EnableInput();
+                    AlbezaController.Instance.EnableInput();
 
                     Pipe.ClearWaters();
                     // Set inside the fade callback just before the reload, so the new FlipFlow
@@ -87,20 +87,20 @@ namespace Water.Flows.Views
             }
             else
             {
-                Singleton<AppController>.Instance.OpenShop();
+                AppController.Instance.OpenShop();
             }
         }
 
         public void SkipRevive()
         {
-            Singleton<AppController>.Instance.CompleteLevel("flip", 1, currentScore.Value, 0f);
+            AppController.Instance.CompleteLevel("flip", 1, currentScore.Value, 0f);
 
-            Singleton<AlbezaController>.Instance.SaveProgress();
+            AlbezaController.Instance.SaveProgress();
 
-            Singleton<AlbezaController>.Instance.DisableInput();
+            AlbezaController.Instance.DisableInput();
             PanelFade.Show(delegate
             {
-                Singleton<AlbezaController>.Instance.EnableInput();
+                AlbezaController.Instance.EnableInput();
                 Pipe.ClearWaters();
 
                 SceneManager.UnloadSceneAsync("Game");

@@ -70,15 +70,15 @@ namespace Water.Flows.Views
         {
             panelGame.gameObject.SetActive(true);
             panelResult.gameObject.SetActive(false);
-            string levelString = "Level " + SceneSingleton<GameController>.Instance.CurrentLevel;
+            string levelString = "Level " + GameController.Instance.CurrentLevel;
             levelText.text = resultLevelText.text = levelString;
             buttonHintPriceText.text = RemoteVars.Get<int>("hint", "price").ToString();
 
             // A level that already has stars is being replayed, so its stored playtime is reset
             // before this attempt's time is added.
-            if(Singleton<AppController>.Instance.GetLevelStars(SceneSingleton<GameController>.Instance.CurrentLevel) > 0)
+            if(AppController.Instance.GetLevelStars(GameController.Instance.CurrentLevel) > 0)
             {
-                Singleton<AppController>.Instance.ResetLevelPlaytime(SceneSingleton<GameController>.Instance.CurrentGameClass, SceneSingleton<GameController>.Instance.CurrentLevel);
+                AppController.Instance.ResetLevelPlaytime(GameController.Instance.CurrentGameClass, GameController.Instance.CurrentLevel);
             }
         }
 
@@ -88,7 +88,7 @@ namespace Water.Flows.Views
             // result screen.
             UpdateRemoveAdsUI();
 
-            if(SceneSingleton<GameController>.Instance.IsCompleted)
+            if(GameController.Instance.IsCompleted)
             {
                 return;
             }
@@ -118,7 +118,7 @@ namespace Water.Flows.Views
                 inkStars[i].gameObject.SetActive(i < star);
             }
 
-            long hintsQuantity = Singleton<AppController>.Instance.Hints;
+            long hintsQuantity = AppController.Instance.Hints;
 
             if(lastHints != hintsQuantity)
             {
@@ -130,17 +130,17 @@ namespace Water.Flows.Views
 
             // The countdown is shown only during simulation, before the level finishes, once the
             // remaining time is within the reset window.
-            if(SceneSingleton<GameController>.Instance.TimeRemaining <= SceneSingleton<GameController>.Instance.SimulationMinResetDuration && SceneSingleton<LevelController>.Instance.IsSimulated && !SceneSingleton<LevelController>.Instance.IsFinished)
+            if(GameController.Instance.TimeRemaining <= GameController.Instance.SimulationMinResetDuration && LevelController.Instance.IsSimulated && !LevelController.Instance.IsFinished)
             {
                 panelTimer.gameObject.SetActive(true);
-                panelTimerText.text = Mathf.CeilToInt(SceneSingleton<GameController>.Instance.TimeRemaining).ToString();
+                panelTimerText.text = Mathf.CeilToInt(GameController.Instance.TimeRemaining).ToString();
             }
             else
             {
                 panelTimer.gameObject.SetActive(false);
             }
 
-            if(!DrawController.Instance.IsHintShown && !SceneSingleton<GameController>.Instance.IsCompleted)
+            if(!DrawController.Instance.IsHintShown && !GameController.Instance.IsCompleted)
             {
                 playerIdleDuration += Time.deltaTime;
 
@@ -158,7 +158,7 @@ namespace Water.Flows.Views
 
         private void UpdateButtonHint()
         {
-            buttonHintInventory.gameObject.SetActive(Singleton<AppController>.Instance.Hints > 0);
+            buttonHintInventory.gameObject.SetActive(AppController.Instance.Hints > 0);
             buttonHintBuy.gameObject.SetActive(!buttonHintInventory.gameObject.activeSelf);
         }
 
@@ -175,7 +175,7 @@ namespace Water.Flows.Views
         {
             AlbezaController.Instance.DisableInput();
 
-            long currentLevel = SceneSingleton<GameController>.Instance.CurrentLevel;
+            long currentLevel = GameController.Instance.CurrentLevel;
             showRateUs = false;
 
             // The rate prompt shows once the remote "rate" level is reached and the counter is at
@@ -198,7 +198,7 @@ namespace Water.Flows.Views
                 }
             }
 
-            int oldStar = Singleton<AppController>.Instance.GetLevelStars(currentLevel);
+            int oldStar = AppController.Instance.GetLevelStars(currentLevel);
             int starReceived = LevelController.Instance.Flow.GetStarReceived();
 
             // A replay never lowers a level's saved stars.
@@ -207,7 +207,7 @@ namespace Water.Flows.Views
                 starReceived = oldStar;
             }
 
-            float totalPlaytime = Singleton<AppController>.Instance.IncrementLevelPlaytime("main", currentLevel, playtime);
+            float totalPlaytime = AppController.Instance.IncrementLevelPlaytime("main", currentLevel, playtime);
 
             ApplyStarsToLevel(starReceived, totalPlaytime);
 
@@ -234,7 +234,7 @@ namespace Water.Flows.Views
 
                 // Input is released so the player can use the CompleteStars scene while this
                 // coroutine waits.
-                Singleton<AlbezaController>.Instance.EnableInput();
+                AlbezaController.Instance.EnableInput();
 
                 CompleteStarsController.Instance.SetCallback(delegate(bool watched) {
                     if(watched)
@@ -272,7 +272,7 @@ namespace Water.Flows.Views
                 if(!string.IsNullOrEmpty(LevelController.Instance.ThumbnailPrefix))
                 {
                     ThumbnailCapturer.Instance.Capture(delegate(Texture2D texture) {
-                        Singleton<AppController>.Instance.SaveLevelPreview(currentLevel, texture, LevelController.Instance.ThumbnailPrefix);
+                        AppController.Instance.SaveLevelPreview(currentLevel, texture, LevelController.Instance.ThumbnailPrefix);
                         isCaptureDone = true;
                     });
                 }
@@ -338,10 +338,10 @@ namespace Water.Flows.Views
                 stars[i].alpha = 1;
                 stars[i].transform.DOScale(1, 0.3f).OnComplete(new TweenCallback(delegate {
                     confetti[j].SetActive(true);
-                    Singleton<AlbezaController>.Instance.TriggerTaptic(2);
+                    AlbezaController.Instance.TriggerTaptic(2);
                 }));
                 starEffects[i].SetActive(true);
-                Singleton<AudioManager>.Instance.Play(soundStar);
+                AudioManager.Instance.Play(soundStar);
                 yield return Wait.For(0.2f);
             }
 
@@ -350,13 +350,13 @@ namespace Water.Flows.Views
                 // The last confetti entry belongs to the ribbon, so confetti needs one entry more
                 // than the number of stars that can be shown.
                 confetti[confetti.Length - 1].SetActive(true);
-                Singleton<AlbezaController>.Instance.TriggerTaptic(2);
+                AlbezaController.Instance.TriggerTaptic(2);
             }));
             ribbonCompleted.DOFade(1, 0.2f);
 
             yield return Wait.For(0.1f);
 
-            Singleton<AudioManager>.Instance.Play(soundComplete);
+            AudioManager.Instance.Play(soundComplete);
 
             yield return Wait.For(0.9f);
             
@@ -458,9 +458,9 @@ namespace Water.Flows.Views
             {
                 // Free hints from inventory are used first, then coins at the remote price.
                 // Without enough coins the shop opens and nothing is charged.
-                if(Singleton<AppController>.Instance.Hints > 0)
+                if(AppController.Instance.Hints > 0)
                 {
-                    Singleton<AppController>.Instance.AddHints(-1, "main");
+                    AppController.Instance.AddHints(-1, "main");
                     LogHintEvent(0);
                     DrawController.Instance.Hint();
                 }
@@ -468,15 +468,15 @@ namespace Water.Flows.Views
                 {
                     int price = RemoteVars.Get<int>("hint", "price");
 
-                    if(Singleton<AppController>.Instance.Coins >= price)
+                    if(AppController.Instance.Coins >= price)
                     {
-                        Singleton<AppController>.Instance.AddCoins(-price, "main");
+                        AppController.Instance.AddCoins(-price, "main");
                         LogHintEvent(price);
                         DrawController.Instance.Hint();
                     }
                     else
                     {
-                        Singleton<AppController>.Instance.OpenShop();
+                        AppController.Instance.OpenShop();
                     }
                 }
             }
@@ -490,7 +490,7 @@ namespace Water.Flows.Views
 
         private void LogHintEvent(int price)
         {
-            Singleton<Tracker>.Instance.Log("player.useHint", Tracker.PayloadBasic(), AppController.PayloadHint(price));
+            Tracker.Instance.Log("player.useHint", Tracker.PayloadBasic(), AppController.PayloadHint(price));
         }
 
         /// <summary>
@@ -499,24 +499,24 @@ namespace Water.Flows.Views
         /// </summary>
         public void ApplyStarsToLevel(int stars, float totalPlaytime)
         {
-            long currentLevel = SceneSingleton<GameController>.Instance.CurrentLevel;
-            Singleton<AppController>.Instance.CompleteLevel(currentLevel, stars, totalPlaytime);
+            long currentLevel = GameController.Instance.CurrentLevel;
+            AppController.Instance.CompleteLevel(currentLevel, stars, totalPlaytime);
 
-            if(currentLevel >= Singleton<AppController>.Instance.LevelCount)
+            if(currentLevel >= AppController.Instance.LevelCount)
             {
-                Singleton<AppController>.Instance.ChooseLevel(Singleton<AppController>.Instance.LevelCount);
+                AppController.Instance.ChooseLevel(AppController.Instance.LevelCount);
             }
             else
             {
-                int nextLevelChapter = Singleton<AppController>.Instance.GetLevelChapter(currentLevel + 1);
+                int nextLevelChapter = AppController.Instance.GetLevelChapter(currentLevel + 1);
 
-                if(Singleton<AppController>.Instance.IsChapterUnlocked(nextLevelChapter))
+                if(AppController.Instance.IsChapterUnlocked(nextLevelChapter))
                 {
-                    Singleton<AppController>.Instance.ChooseLevel(currentLevel + 1);
+                    AppController.Instance.ChooseLevel(currentLevel + 1);
                 }
             }
 
-            Singleton<AlbezaController>.Instance.SaveProgress();
+            AlbezaController.Instance.SaveProgress();
         }
 
         public void NextLevel()
@@ -527,12 +527,12 @@ namespace Water.Flows.Views
                 return;
             }
 
-            long currentLevel = SceneSingleton<GameController>.Instance.CurrentLevel;
-            int nextLevelChapter = Singleton<AppController>.Instance.GetLevelChapter(currentLevel + 1);
+            long currentLevel = GameController.Instance.CurrentLevel;
+            int nextLevelChapter = AppController.Instance.GetLevelChapter(currentLevel + 1);
 
-            if(!Singleton<AppController>.Instance.IsChapterUnlocked(nextLevelChapter))
+            if(!AppController.Instance.IsChapterUnlocked(nextLevelChapter))
             {
-                MNPopup alert = new MNPopup("Locked", "Collect " + Singleton<AppController>.Instance.GetStarsNeededInChapter(nextLevelChapter) + " stars to unlock more levels.");
+                MNPopup alert = new MNPopup("Locked", "Collect " + AppController.Instance.GetStarsNeededInChapter(nextLevelChapter) + " stars to unlock more levels.");
                 alert.AddAction("Ok", delegate {});
                 alert.Show();
                 return;
@@ -541,14 +541,14 @@ namespace Water.Flows.Views
             // Interstitial ads start from level 10.
             if(currentLevel >= 10)
             {
-                Singleton<AppController>.Instance.ShowInterstitialAd();
+                AppController.Instance.ShowInterstitialAd();
             }
 
             // After the last level the player goes to level selection instead of loading another
             // game.
-            if(currentLevel >= Singleton<AppController>.Instance.LevelCount)
+            if(currentLevel >= AppController.Instance.LevelCount)
             {
-                Singleton<AppController>.Instance.ChooseLevel(Singleton<AppController>.Instance.LevelCount);
+                AppController.Instance.ChooseLevel(AppController.Instance.LevelCount);
                 ChooseLevels();
                 return;
             }
@@ -562,7 +562,7 @@ namespace Water.Flows.Views
                 // The Game scene is reloaded additively with the level chosen in
                 // ApplyStarsToLevel. It is unloaded first so two copies never coexist.
                 SceneManager.UnloadSceneAsync("Game");
-                GameController.SetGameInfo("main", Singleton<AppController>.Instance.CurrentLevel);
+                GameController.SetGameInfo("main", AppController.Instance.CurrentLevel);
                 SceneManager.LoadScene("Game", LoadSceneMode.Additive);
             });
         }
@@ -587,7 +587,7 @@ namespace Water.Flows.Views
 
         public void ShowRateUs()
         {
-            Singleton<AppController>.Instance.ShowRateUs(null);
+            AppController.Instance.ShowRateUs(null);
             showRateUs = false;
         }
 
@@ -604,7 +604,7 @@ namespace Water.Flows.Views
 
         public void Shop()
         {
-            Singleton<AppController>.Instance.OpenShop();
+            AppController.Instance.OpenShop();
         }
 
         public override void Retry()
@@ -616,7 +616,7 @@ namespace Water.Flows.Views
             }
             
             // Retry logs the playtime so far, which is added to the level total.
-            Singleton<Tracker>.Instance.Log("player.retryLevel" + SceneSingleton<GameController>.Instance.CurrentLevel, Tracker.PayloadBasic(), AppController.PayloadLevel(0, Singleton<AppController>.Instance.IncrementLevelPlaytime(SceneSingleton<GameController>.Instance.CurrentGameClass, SceneSingleton<GameController>.Instance.CurrentLevel, playtime)), AppController.PayloadRetryLevel());
+            Tracker.Instance.Log("player.retryLevel" + GameController.Instance.CurrentLevel, Tracker.PayloadBasic(), AppController.PayloadLevel(0, AppController.Instance.IncrementLevelPlaytime(GameController.Instance.CurrentGameClass, GameController.Instance.CurrentLevel, playtime)), AppController.PayloadRetryLevel());
             
             base.Retry();
         }

@@ -21,7 +21,7 @@ namespace Water.Flows.Views
 
         public override void Initialize()
         {
-            levelText.text = SceneSingleton<GameController>.Instance.CurrentLevel + @"/" + Singleton<AppController>.Instance.GetLevelCount("turn_on");
+            levelText.text = GameController.Instance.CurrentLevel + @"/" + AppController.Instance.GetLevelCount("turn_on");
             powerBar.value = 0;
         }
 
@@ -63,10 +63,10 @@ namespace Water.Flows.Views
         {
             // Same rule as the main view: the countdown shows only during an unfinished simulation
             // within the reset window.
-            if(SceneSingleton<GameController>.Instance.TimeRemaining <= SceneSingleton<GameController>.Instance.SimulationMinResetDuration && SceneSingleton<LevelController>.Instance.IsSimulated && !SceneSingleton<LevelController>.Instance.IsFinished)
+            if(GameController.Instance.TimeRemaining <= GameController.Instance.SimulationMinResetDuration && LevelController.Instance.IsSimulated && !LevelController.Instance.IsFinished)
             {
                 panelTimer.gameObject.SetActive(true);
-                panelTimerText.text = Mathf.CeilToInt(SceneSingleton<GameController>.Instance.TimeRemaining).ToString();
+                panelTimerText.text = Mathf.CeilToInt(GameController.Instance.TimeRemaining).ToString();
             }
             else
             {
