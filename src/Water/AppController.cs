@@ -25,10 +25,6 @@ namespace Water
         public const string DefaultThumbnailPrefix = "thumbs_";
         public const string RatePrefsKey = "rate";
         public const string RateCounterPrefsKey = "rate_counter";
-        /// <summary>
-        /// Chapter math assumes this value. IsLevelUnlocked still tests "level % 10 == 1"
-        /// literally, so changing it means changing that too.
-        /// </summary>
         public const int LevelsPerChapter = 10;
         /// <summary>
         /// Stars required per chapter step: chapter N opens at (N - 1) * 24 total stars, so chapter
@@ -353,7 +349,7 @@ namespace Water
                 return false;
             }
 
-            if (level % 10 == 1)
+            if (level % LevelsPerChapter == 1)
             {
                 return true;
             }

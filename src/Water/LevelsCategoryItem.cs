@@ -39,7 +39,7 @@ namespace Water
         /// </summary>
         private void OnDestroy()
         {
-            if (AppController.Instance.HasCustomLevelPreview(startLevel, "thumbs_"))
+            if (AppController.Instance.HasCustomLevelPreview(startLevel, AppController.DefaultThumbnailPrefix))
             {
                 if (previewImage.texture != null)
                 {

@@ -46,8 +46,8 @@ namespace Water
 
                 // Chapters hold 10 levels each, so chapter 3 covers levels 21-30. The maximum is
                 // 30 stars, at 3 per level.
-                int levelStart = ((i - 1) * 10) + 1;
-                int levelEnd = i * 10;
+                int levelStart = ((i - 1) * AppController.LevelsPerChapter) + 1;
+                int levelEnd = i * AppController.LevelsPerChapter;
 
                 for (int j = levelStart; j <= levelEnd; j++)
                 {
@@ -58,7 +58,7 @@ namespace Water
 
                 LevelsCategoryItem item = Instantiate(categoryPrefab, categoryContent);
                 item.gameObject.SetActive(true);
-                item.SetContent(i, AppController.Instance.GetLevelPreview(levelStart, "thumbs_"), levelStart + "-" + levelEnd, stars + "/" + 30, levelStart, isUnlocked);
+                item.SetContent(i, AppController.Instance.GetLevelPreview(levelStart, AppController.DefaultThumbnailPrefix), levelStart + "-" + levelEnd, stars + "/" + 30, levelStart, isUnlocked);
 
                 // This handler also shows the locked popup, so locked chapters stay clickable.
                 item.onClick += Item_onClick;
@@ -97,7 +97,7 @@ namespace Water
             LevelsItem item = Instantiate(levelPrefab, levelContent);
             item.gameObject.SetActive(true);
             item.level = level;
-            item.previewImage.texture = AppController.Instance.GetLevelPreview(level, "thumbs_");
+            item.previewImage.texture = AppController.Instance.GetLevelPreview(level, AppController.DefaultThumbnailPrefix);
             item.SetStar(AppController.Instance.GetLevelStars(level));
             item.SetUnlocked(AppController.Instance.IsLevelUnlocked(level));
 
@@ -162,13 +162,13 @@ namespace Water
                 panelLevels.gameObject.SetActive(true);
                 ClearLevels();
 
-                int lvl = (chapter - 1) * 10 + 1;
-                int lvlend = chapter * 10;
+                int lvl = (chapter - 1) * AppController.LevelsPerChapter + 1;
+                int lvlend = chapter * AppController.LevelsPerChapter;
                 levelText.text = "LEVEL " + lvl + "-" + lvlend;
 
                 int completedLevel = 0;
                 int starCount = 0;
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < AppController.LevelsPerChapter; i++)
                 {
                     int star = AppController.Instance.GetLevelStars(lvl);
                     if (star > 0)
@@ -184,9 +184,9 @@ namespace Water
                 }
                 levelStarText.text = starCount + "/" + 30;
 
-                levelCompletedBar.maxValue = 10;
+                levelCompletedBar.maxValue = AppController.LevelsPerChapter;
                 levelCompletedBar.value = completedLevel;
-                levelCompletedText.text = completedLevel + "/" + 10;
+                levelCompletedText.text = completedLevel + "/" + AppController.LevelsPerChapter;
             });
         }
 

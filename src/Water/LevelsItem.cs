@@ -50,7 +50,7 @@ namespace Water
         /// </summary>
         private void OnDestroy()
         {
-            if (AppController.Instance.HasCustomLevelPreview(level, "thumbs_"))
+            if (AppController.Instance.HasCustomLevelPreview(level, AppController.DefaultThumbnailPrefix))
             {
                 if (previewImage.texture != null)
                 {

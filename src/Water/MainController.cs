@@ -41,7 +41,7 @@ namespace Water
             pipe.waterCount = 40;
             pipe.Open();
 			buttonChallenge.gameObject.SetActive(AppController.Instance.IsLevelUnlocked(RemoteVars.Get<int>("ui", "challenge_min_level")));
-            buttonRateUs.gameObject.SetActive(!SecurePrefs.GetBool("rate"));
+            buttonRateUs.gameObject.SetActive(!SecurePrefs.GetBool(AppController.RatePrefsKey));
             SetMainUIEnabled(true);
 
             if (ThumbnailCapturer.Instance == null)

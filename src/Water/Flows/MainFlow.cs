@@ -135,7 +135,7 @@ namespace Water.Flows
 
         public override string GetThumbnailPrefix()
         {
-            return "thumbs_";
+            return AppController.DefaultThumbnailPrefix;
         }
 
         public override int GetStarReceived()

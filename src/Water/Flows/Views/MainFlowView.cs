@@ -181,20 +181,20 @@ namespace Water.Flows.Views
             // The rate prompt shows once the remote "rate" level is reached and the counter is at
             // 0. The counter then wraps at "iter", so with iter 3 the prompt comes on every third
             // completion until "rate" is set.
-            if(!SecurePrefs.GetBool("rate") && currentLevel >= RemoteVars.Get<int>("rate", "level"))
+            if(!SecurePrefs.GetBool(AppController.RatePrefsKey) && currentLevel >= RemoteVars.Get<int>("rate", "level"))
             {
-                int counter = SecurePrefs.GetInt("rate_counter");
+                int counter = SecurePrefs.GetInt(AppController.RateCounterPrefsKey);
 
                 if(counter == 0)
                 {
                     showRateUs = true;
                 }
 
-                counter = SecurePrefs.AddInt("rate_counter", 1);
+                counter = SecurePrefs.AddInt(AppController.RateCounterPrefsKey, 1);
 
                 if(counter >= RemoteVars.Get<int>("rate", "iter"))
                 {
-                    SecurePrefs.SetInt("rate_counter", 0);
+                    SecurePrefs.SetInt(AppController.RateCounterPrefsKey, 0);
                 }
             }
 
