@@ -413,7 +413,7 @@ namespace Albeza {
 				AndroidPushNotificationTitle = Application.productName
 			};
 			swrveLauncher = new SwrveLauncher (
-				0, 
+				AlbezaSettings.SwrveAppId, 
 				"SWRVE_API_KEY",
 				swrveConfig, 
 				this,

@@ -153,10 +153,10 @@ namespace Albeza
 			// https://stackoverflow.com/questions/4269200/float-and-double-decimal-places
 			// this rounds up to 2nd decimal float value
 
-			const float MINUTES_TICKS = 36000000000f;
+			const float HOUR_TICKS = TimeSpan.TicksPerHour;
 
-			float playtimeActive = Tracker.PlayTimeActive / MINUTES_TICKS;
-			float playtimeTotal = Tracker.PlayTimeTotal / MINUTES_TICKS;
+			float playtimeActive = Tracker.PlayTimeActive / HOUR_TICKS;
+			float playtimeTotal = Tracker.PlayTimeTotal / HOUR_TICKS;
 
 			var payload = new Dictionary<string, object>
 			{

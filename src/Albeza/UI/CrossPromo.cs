@@ -75,7 +75,7 @@ namespace Albeza.UI
 					// crossPromoView stay null until this runnable has run.
 					activity.Call("runOnUiThread", new AndroidJavaRunnable(() =>
 					{
-						var key = "YOUR_APPLOVIN_SDK_KEY";
+						var key = AlbezaSettings.AppLovinSDKKey;
 
 						appLovinSdkClass = new AndroidJavaClass("com.applovin.sdk.AppLovinSdk");
 						sdk = appLovinSdkClass.CallStatic<AndroidJavaObject>("getInstance",
@@ -264,7 +264,7 @@ namespace Albeza.UI
 
 					activity.Call("runOnUiThread", new AndroidJavaRunnable(() =>
 					{
-						var key = "YOUR_APPLOVIN_SDK_KEY";
+						var key = AlbezaSettings.AppLovinSDKKey;
 						appLovinSdkClass = new AndroidJavaClass("com.applovin.sdk.AppLovinSdk");
 						appLovinInterstitialAd = new AndroidJavaClass("com.applovin.adview.AppLovinInterstitialAd");
 						sdk = appLovinSdkClass.CallStatic<AndroidJavaObject>("getInstance",
