@@ -127,8 +127,7 @@ namespace Albeza {
 		//Because of that we used an PlayerPrefs to keep the latest persistentDataPath and fallback to that 
 		public string PersistentDataPath {
 			get {
-				string path = string.Empty;
-				path = PlayerPrefs.GetString("persistentDataPath");
+				string path = PlayerPrefs.GetString("persistentDataPath");
 				if (string.IsNullOrEmpty(path)) {
 					path = Application.persistentDataPath;
 					PlayerPrefs.SetString("persistentDataPath", path);
@@ -219,10 +218,7 @@ namespace Albeza {
 			SecurePrefs.Init (securePrefsKey, securePrefsSerializeKey);
 
 			string persistentDataPathForFile = Path.Combine (PersistentDataPath, securePrefsFilename);
-			bool fileExist = false;
-			fileExist = File.Exists (persistentDataPathForFile);
-
-			if (fileExist) {
+			if (File.Exists (persistentDataPathForFile)) {
 				try{
 					SecurePrefs.Deserialize(File.ReadAllBytes(persistentDataPathForFile));
 				} catch(Exception e){
@@ -1044,9 +1040,7 @@ namespace Albeza {
 		public float ScreenSizeInInches () {
 			float wInches = Screen.width / Screen.dpi;
 			float hInches = Screen.height / Screen.dpi;
-			float inches = Mathf.Sqrt (Mathf.Pow (wInches, 2) + Mathf.Pow (hInches, 2));
-
-			return inches;
+			return Mathf.Sqrt (Mathf.Pow (wInches, 2) + Mathf.Pow (hInches, 2));
 		}
 
 		public bool IsTablet () {

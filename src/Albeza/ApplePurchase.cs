@@ -19,8 +19,7 @@ namespace Albeza
 		public static ApplePurchase FromJson(string json)
 		{
 			// Payload is kept as the raw string, with no nested parse as the Google receipt does.
-			var purchasedData = UnityEngine.JsonUtility.FromJson<ApplePurchase>(json);
-			return purchasedData;
+			return UnityEngine.JsonUtility.FromJson<ApplePurchase>(json);
 		}
 	}
 }

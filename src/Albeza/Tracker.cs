@@ -83,8 +83,7 @@ namespace Albeza
 				if (!instantiateTime.HasValue)
 					instantiateTime = DateTime.UtcNow;
 
-				var time = DateTime.UtcNow.Ticks - instantiateTime.Value.Ticks;
-				return time;
+				return DateTime.UtcNow.Ticks - instantiateTime.Value.Ticks;
 			}
 		}
 
@@ -189,13 +188,11 @@ namespace Albeza
 
 		public static Dictionary<string, object> PayloadWatchVideo(string source)
 		{
-			var payload = new Dictionary<string, object>
+			return new Dictionary<string, object>
 			{
 				{ "watchVideoSource", source },
 				{ "watchVideoOrder", AddOrder("watchVideoOrder", 1) },
 			};
-
-			return payload;
 		}
 
 		public static Dictionary<string, object> PayloadRequestInterstitial()

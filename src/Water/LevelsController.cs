@@ -198,7 +198,7 @@ namespace Water
 		{
             yield return null;
 
-            float y = 1f - ((float)(chapterUnlocked - 1) / (float)(AppController.Instance.ChapterCount - 1));
+            float y = 1f - ((float)(chapterUnlocked - 1) / (AppController.Instance.ChapterCount - 1));
             categoryScrollRect.verticalNormalizedPosition = y;
         }
 

@@ -42,7 +42,7 @@ namespace Water
             camera.orthographicSize = ortho * ((float)Screen.width / Screen.height);
 
             MainController.Instance.backgroundCanvas.gameObject.SetActive(false);
-            GetComponent<Camera>().Render();
+            camera.Render();
             MainController.Instance.backgroundCanvas.gameObject.SetActive(true);
 
             Texture2D texture = new Texture2D(rt.width, rt.height, TextureFormat.ARGB32, false);

@@ -37,7 +37,7 @@ namespace Water.Items {
 		/// <summary>
 		/// Share of filled triggers, capped at 1.
 		/// </summary>
-		public float Volume { get { return Mathf.Min(1f, (float)statusDict.Count / (float)triggers.Length); } }
+		public float Volume { get { return Mathf.Min(1f, (float)statusDict.Count / triggers.Length); } }
 
 		void Reset () {
 			triggers = GetComponentsInChildren<CircleCollider2D>();

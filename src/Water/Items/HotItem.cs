@@ -24,7 +24,7 @@ namespace Water.Items {
 			if (coll.gameObject.CompareTag("Drop")) {
 				var go = Spawner.Instance.Spawn("steam");
 				go.transform.position = coll.contacts[0].point;
-				Spawner.Instance.UnSpawn(coll.gameObject.gameObject);
+				Spawner.Instance.UnSpawn(coll.gameObject);
 
 				// At most one hiss every 0.5 s, with random volume and pitch so repeats vary.
 				if (Time.time - lastAudioPlayTime >= 0.5f) {

@@ -336,22 +336,22 @@ namespace Water.Flows.Views
                 // it lands, and j keeps that index for the callback.
                 stars[i].transform.localScale = Vector2.one * 2;
                 stars[i].alpha = 1;
-                stars[i].transform.DOScale(1, 0.3f).OnComplete(new TweenCallback(delegate {
+                stars[i].transform.DOScale(1, 0.3f).OnComplete(delegate {
                     confetti[j].SetActive(true);
                     AlbezaController.Instance.TriggerTaptic(2);
-                }));
+                });
                 starEffects[i].SetActive(true);
                 AudioManager.Instance.Play(soundStar);
                 yield return Wait.For(0.2f);
             }
 
             ribbonCompleted.transform.localScale = Vector2.one * 3;
-            ribbonCompleted.transform.DOScale(1, 0.3f).SetEase(Ease.InQuad).OnComplete(new TweenCallback(delegate {
+            ribbonCompleted.transform.DOScale(1, 0.3f).SetEase(Ease.InQuad).OnComplete(delegate {
                 // The last confetti entry belongs to the ribbon, so confetti needs one entry more
                 // than the number of stars that can be shown.
                 confetti[confetti.Length - 1].SetActive(true);
                 AlbezaController.Instance.TriggerTaptic(2);
-            }));
+            });
             ribbonCompleted.DOFade(1, 0.2f);
 
             yield return Wait.For(0.1f);
@@ -364,27 +364,27 @@ namespace Water.Flows.Views
             {
                 // Once scaled in, the button wiggles every second without end, because
                 // SetLoops(-1) loops the sequence forever.
-                buttonGacha.DOScale(1, 0.3f).SetEase(Ease.OutBack).OnComplete(new TweenCallback(delegate {
+                buttonGacha.DOScale(1, 0.3f).SetEase(Ease.OutBack).OnComplete(delegate {
                     DOTween.Sequence()
                         .AppendInterval(1)
                         .Append(buttonGacha.transform.DOPunchRotation(Vector3.forward * -10, 0.1f, 10))
                         .Append(buttonGacha.transform.DOPunchRotation(Vector3.forward * 10, 0.1f, 10))
                         .SetLoops(-1)
                         .Play();
-                }));
+                });
 
                 yield return Wait.For(1);
             }
             else if(showRateUs)
             {
-                buttonRateUs.DOScale(1, 0.3f).SetEase(Ease.OutBack).OnComplete(new TweenCallback(delegate {
+                buttonRateUs.DOScale(1, 0.3f).SetEase(Ease.OutBack).OnComplete(delegate {
                     DOTween.Sequence()
                         .AppendInterval(1)
                         .Append(buttonRateUs.transform.DOPunchRotation(Vector3.forward * -10, 0.1f, 10))
                         .Append(buttonRateUs.transform.DOPunchRotation(Vector3.forward * 10, 0.1f, 10))
                         .SetLoops(-1)
                         .Play();
-                }));
+                });
 
                 yield return Wait.For(1);
             }
