@@ -212,7 +212,7 @@ namespace Albeza
 		}
 
 		#endregion
-		#region Class Path Mechanism
+		#region Session
 
 		/// <summary>
 		/// Runs only once per process; the first session is detected by the install time key being

@@ -70,18 +70,18 @@ namespace Water {
 				}
 			});
 
-			var totalPrices = 7;
+			var totalPrizes = 7;
 			// About 51.43 degrees per slice.
-			var degreePerPrices = 360f / totalPrices;
+			var degreePerPrize = 360f / totalPrizes;
 
 			// Slices are counted against the clockwise turn. Example: start 100, rotation 300
 			// gives 400 % 360 = 40, floor(40 / 51.43) = 0, so index 7 - 0 - 1 = 6. The range is
 			// always 0 to 6.
-			var priceIndex = totalPrices - Mathf.FloorToInt(((startRotation + rotation) % 360f) / degreePerPrices) - 1;
+			var prizeIndex = totalPrizes - Mathf.FloorToInt(((startRotation + rotation) % 360f) / degreePerPrize) - 1;
 
 			var hints = 0;
 			var coins = 0;
-			switch (priceIndex) {
+			switch (prizeIndex) {
 				case 0: {
 					hints = 1;
 					break;
