@@ -71,7 +71,7 @@ namespace Water
                 p.Show();
 
                 return;
-            };
+            }
 
             onClick(level);
         }

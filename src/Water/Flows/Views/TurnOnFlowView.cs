@@ -21,7 +21,7 @@ namespace Water.Flows.Views
 
         public override void Initialize()
         {
-            levelText.text = GameController.Instance.CurrentLevel + @"/" + AppController.Instance.GetLevelCount("turn_on");
+            levelText.text = GameController.Instance.CurrentLevel + "/" + AppController.Instance.GetLevelCount("turn_on");
             powerBar.value = 0;
         }
 
