@@ -101,11 +101,11 @@ namespace Water.Tests
 
             Run("click DontDropFlowView.ShowHint");
             Assert.Equal(100, App.Coins);
-            Assert.True(SceneSingleton<DrawController>.Instance.IsHintShown);
+            Assert.True(DrawController.Instance.IsHintShown);
             Run("click DontDropFlowView.ShowHint");
             Assert.StartsWith("Hint: No more hints", MNPopup.OnScreen);
             Run("popup Ok", "click DontDropFlowView.Retry", "wait 2");
-            Assert.True(SceneSingleton<DrawController>.Instance.IsHintShown);
+            Assert.True(DrawController.Instance.IsHintShown);
 
             var result = Run(Support, "wait 8", "show");
             Assert.Contains("bonusRewardText: +15 COINS?", result);
@@ -123,7 +123,7 @@ namespace Water.Tests
 
             Assert.True(Loaded("Shop"));
             Assert.Equal(50, App.Coins);
-            Assert.False(SceneSingleton<DrawController>.Instance.IsHintShown);
+            Assert.False(DrawController.Instance.IsHintShown);
         }
 
         [Fact]
@@ -191,7 +191,7 @@ namespace Water.Tests
         public void FlipRewardIsAPointAndAPointPerTurnPastAHundredDegreesWithCoinsDouble(float spin, int points)
         {
             PlayChallenge("PlayFlippyGlass");
-            var flow = (FlipFlow)SceneSingleton<LevelController>.Instance.Flow;
+            var flow = (FlipFlow)LevelController.Instance.Flow;
             typeof(FlipFlow).GetField("rotation", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(flow, spin);
             Object.FindObjectOfType<Glass>().ForceExcited();
 
