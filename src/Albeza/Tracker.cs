@@ -316,11 +316,11 @@ namespace Albeza
 			{
 				// In the first session this minute count keeps growing and is stored each time;
 				// later sessions report the last stored value.
-				var playtimeInt64 = (DateTime.UtcNow.Ticks
+				var playtimeFirstSession = (DateTime.UtcNow.Ticks
 					- SecurePrefs.GetLong(PrefsFirstSessionTime)) / TimeSpan.TicksPerMinute;
 
-				userUpdate["user.playtimeFirstSession"] = playtimeInt64.ToString();
-				SecurePrefs.SetLong(PrefsFirstSessionPlayTime, playtimeInt64);
+				userUpdate["user.playtimeFirstSession"] = playtimeFirstSession.ToString();
+				SecurePrefs.SetLong(PrefsFirstSessionPlayTime, playtimeFirstSession);
 			}
 			else
 			{
